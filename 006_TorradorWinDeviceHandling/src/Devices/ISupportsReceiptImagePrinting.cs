@@ -1,0 +1,9 @@
+using System.Drawing;
+
+namespace Torrador.Win.DeviceHandling.Devices
+{
+    public interface ISupportsReceiptImagePrinting
+    {
+        void PrintReceiptImage(Image img);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrador.Win.DeviceHandling.Devices
+{
+    public interface ISupportsReceiptPrinting
+    {
+        void PrintText(string text);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrador.Win.DeviceHandling.Devices
+{
+    public interface ISupportsTillDrawerOpening
+    {
+        void OpenDrawer();
+    }
+}

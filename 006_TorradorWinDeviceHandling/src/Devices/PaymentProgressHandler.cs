@@ -1,0 +1,5 @@
+namespace Torrador.Win.DeviceHandling.Devices
+{
+    public delegate void PaymentProgressHandler(object sender, PaymentProgressEventArgs e);
+    
+}

@@ -1,0 +1,4 @@
+namespace Torrador.Win.DeviceHandling.Devices
+{
+    public delegate void SavePaymentDataHandler(object sender, SavePaymentDataEventArgs e);
+}
