@@ -41,7 +41,7 @@ namespace Torrador.Win.DeviceHandling.Comms
             }
         }
 
-        public static string FormatKb(long size)
+        public static string FormatKb(this long size)
         { 
             // Divides by 1024 and keeps at most two decimals, so 1536 becomes "1.5 KB" and 1024
             // becomes "1 KB".
