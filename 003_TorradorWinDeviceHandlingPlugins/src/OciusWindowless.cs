@@ -46,7 +46,7 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
 
             // The control is created here, so CollectPayment, Login, Logout and CancelPayment all
             // need Initialize to have run first.
-            _ociusCtrl = new Ocius(Ocius.DeviceTypes.Device_CT8000,
+            _ociusCtrl = new Ocius(Ocius.DeviceTypes.Vx820,
                 printerName,
                 receiptFolder,
                 receiptName,
@@ -76,7 +76,7 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
             AddLog(">> >> CancelPayment");
             // Cancel goes through ContinueTxn, so its outcome arrives later as a
             // TransactionCancelled message rather than as a return value.
-            _ociusCtrl.ContinueTxn(Ocius.ContinueActionIDs.Cancel, "");
+            _ociusCtrl.ContinueTxn(Ocius.ContinueActionIDs.CancelTransaction, "");
         }
   
         public void Close()
@@ -103,7 +103,7 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
             // The response is built for every message, even when only the status code is used,
             // because both outcome branches read it.
             Ocius.TRecordResponse result = Ocius.BuildTxnResponse(msg.Parameters);
-            if (msg.StatusCode == Ocius.StatusCodes.TransactionSuccessfull) {
+            if (msg.StatusCode == Ocius.StatusCodes.SuccesfullPayment) {
                 AddLog(">> >> >> Successful");
                 if (OnPaymentSuccessfull != null) {
                     OnPaymentSuccessfull(new PaymentSuccessfullEventArgs() {
@@ -121,7 +121,7 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
                         CardScheme = result.CardSchemeNo ?? ""
                     });
                 }
-            } else if (msg.StatusCode == Ocius.StatusCodes.TransactionUnsuccessful) {
+            } else if (msg.StatusCode == Ocius.StatusCodes.UnsuccesfullPayment) {
                 AddLog(">> >> >> UnSuccessful");
                 if (OnPaymentRefused != null) {
                     OnPaymentRefused(new PaymentRefusedEventArgs() {
@@ -154,7 +154,7 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
                         Error = msg.StatusDescription ?? ""
                     });
                 }
-            } else if (msg.StatusCode != Ocius.StatusCodes.TransactionResult && !String.IsNullOrWhiteSpace(msg.ScreenMessage)) {
+            } else if (msg.StatusCode != Ocius.StatusCodes.FinalResultReceived && !String.IsNullOrWhiteSpace(msg.ScreenMessage)) {
                 AddLog(">> >> >> ProgressMessage");
                 ProgressMessage(msg.ScreenMessage);
             }

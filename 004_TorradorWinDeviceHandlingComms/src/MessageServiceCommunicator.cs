@@ -60,7 +60,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 
             _parentForm = parentForm;
 
-            UpdateConnectionStatus(ConnectionStatus.Enabled);
+            UpdateConnectionStatus(ConnectionStatus.Disconnected);
         }
 
         void _messageService_OnMessageRecieved(object sender, MessageRecievedEventArgs args)
@@ -101,7 +101,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 
         public void MessageRecieved(Message message)
         {
-            if (message.Subject == "CONNECT")
+            if (message.Subject == "CONNECT" || message.Subject == "CONNECTACKNOWLEDGE")
             {
                 ConnectReceived(message);
             }
@@ -139,7 +139,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 
             SendMessage(new Message(-1, "TERMINATELINK"));            
         
-            UpdateConnectionStatus(ConnectionStatus.Enabled);
+            UpdateConnectionStatus(ConnectionStatus.Disconnected);
         }
 
         public override void InitLink()

@@ -286,7 +286,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 			string message = "";
 			try
 			{
-				System.IO.FileStream fs = System.IO.File.Open(m_InputFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
+				System.IO.FileStream fs = System.IO.File.Open(m_InputFilename, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None); // Lock needs write access under Mono
 				try
 				{
 					if (m_LastByteRead > newsize) //file been rewritten from the beginnging (rare case)

@@ -158,7 +158,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 
         public void MessageRecieved(Message message)
         {
-            if (message.Subject == "CONNECT")
+            if (message.Subject == "CONNECT" || message.Subject == "CONNECTACKNOWLEDGE")
                 ConnectReceived(message);
 
             if (OnMessageReceived != null) OnMessageReceived(message);
