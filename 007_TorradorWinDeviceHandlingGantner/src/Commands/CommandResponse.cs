@@ -17,10 +17,10 @@ namespace Torrador.Win.DeviceHandling.Gantner.Commands
         }
 
         /// <summary>
-        /// Hides CommandBase.Parameters, so JSON fills this property and the base dictionary stays
-        /// empty. It is null if the reply has no Parameters.
+        /// Same dictionary as CommandBase.Parameters, so it is empty rather than null if the reply
+        /// has no Parameters.
         /// </summary>
-        public Dictionary<string, object> Parameters { get; set; }
+        public new Dictionary<string, object> Parameters { get { return base.Parameters; } set { base.Parameters = value; } }
 
         [TypeConverter(typeof(ExpandableObjectConverter))]
         public ResultInformationEntity RequestStatus { get; set; }
