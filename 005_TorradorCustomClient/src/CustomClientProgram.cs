@@ -10,6 +10,7 @@ using Torrador.Win.DeviceHandling;
 using Torrador.CustomClient.UI;
 using Torrador.CustomClient.Configuration;
 using System.Linq;
+using Message = Torrador.Win.DeviceHandling.Comms.Message;
 
 namespace Torrador.CustomClient
 {
@@ -41,17 +42,17 @@ namespace Torrador.CustomClient
             switch (AppConfiguration.CommunicationMethod)
             {
                 case Constants.MessagingService:
-                    m_Communicator = Utils.BuildMessagingCommunicator(ApplicationName: Constants.Identifer, CompanyIdentifier: String.Empty, Handler: ctl);
+                    m_Communicator = Utils.BuildMessagingCommunicator(internalName: Constants.Identifer, connectTO: String.Empty, parentForm: ctl);
                     break;
                 case Constants.VcCom:
                     m_Communicator = new VcComSessionCommunicator(
-                        applicationName: Constants.Identifer,
-                        companyIdentifier: string.Empty,
-                        windowHandler: ctl,
+                        internalName: Constants.Identifer,
+                        connectTO: string.Empty,
+                        parentForm: ctl,
                         maxMessageSize: AppConfiguration.MaxMessageSize,
-                        machineName: string.Empty,
-                        userName: Environment.UserName,
-                        hostName: Environment.MachineName
+                        citrixServerName: string.Empty,
+                        windowsLoginName: Environment.UserName,
+                        clientPCName: Environment.MachineName
                         , false
                    );
                     break;

@@ -3,11 +3,8 @@ using System.Configuration;
 using System.Security;
 using System.Xml.Serialization;
 using Torrador.CustomClient.Drivers;
-using Torrador.CustomClient.Drivers.Capita;
 using Torrador.CustomClient.UI;
 using System.Xml.XPath;
-using Torrador.CustomClient.Drivers.VerifoneClient;
-using Torrador.CustomClient.Configuration.PaymentLink;
 using Torrador.CustomClient.Drivers.MonerisCloud;
 
 namespace Torrador.CustomClient.Configuration

@@ -2,8 +2,6 @@ using System.Collections.Concurrent;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using DirectShowLib;
-using Nst.KioApi.Structs;
-using Nst.KioApi;
 
 namespace Torrador.CustomClient.Drivers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO.Ports;
-using Torrador.CustomClient.PowerPack;
 using Torrador.Win.DeviceHandling.Devices;
 using Torrador.CustomClient.UI;
 

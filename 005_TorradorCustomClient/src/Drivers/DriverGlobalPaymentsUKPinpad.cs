@@ -342,7 +342,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if(OnPaymentProcessed != null)
             {
-                PaymentRefusedEventArgs paymentEvent = new PaymentRefusedEventArgs(this, OciusTransactionResult.Refused, amount, 0, 0, "", "", "", tranDate, "", Optimize(terminalId), Optimize(cardType), 0, "", Optimize(authCode), "", Optimize(cardType), Convert.ToString(responseCode) + ": " + Optimize(errorMessage));
+                PaymentRefusedEventArgs paymentEvent = new PaymentRefusedEventArgs(this, OciusTransactionResult.Declined, amount, 0, 0, "", "", "", tranDate, "", Optimize(terminalId), Optimize(cardType), 0, "", Optimize(authCode), "", Optimize(cardType), Convert.ToString(responseCode) + ": " + Optimize(errorMessage));
                 OnPaymentRefused(this, paymentEvent);
                 AddLog(">> Raised Payment Refused Event");
             }

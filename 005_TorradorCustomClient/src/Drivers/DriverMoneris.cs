@@ -393,12 +393,12 @@ namespace Torrador.CustomClient.Drivers
 
         public override void RequestPayment(string merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, bool refund)
         {
-            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, false, false, false, false, false, false, false, false, false, false, string.Empty, RegisterAccountOnFileRequest.No);
+            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, false, false, false, false, false, false, false, false, false, false, string.Empty, RegisterAccountOnFileRequest.DoNotRegister);
         }
 
         public override void RequestPayment(string merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, bool refund, bool offline, bool forceOnline, bool cardholderNotPresent, bool authoriseOnly, bool continuousAuthority, bool recoveredTransaction, bool allowZeroValuePreAuth, bool unattendedDevice, bool electronicCommerce, bool cnpBetting, string accountId, PinpadCardType cardType)
         {
-            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, offline, forceOnline, cardholderNotPresent, authoriseOnly, continuousAuthority, recoveredTransaction, allowZeroValuePreAuth, unattendedDevice, electronicCommerce, cnpBetting, accountId, RegisterAccountOnFileRequest.No);
+            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, offline, forceOnline, cardholderNotPresent, authoriseOnly, continuousAuthority, recoveredTransaction, allowZeroValuePreAuth, unattendedDevice, electronicCommerce, cnpBetting, accountId, RegisterAccountOnFileRequest.DoNotRegister);
         }
 
         public void RequestPayment(string merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, bool refund, bool offline, bool forceOnline, bool cardholderNotPresent, bool authoriseOnly, bool continuousAuthority, bool recoveredTransaction, bool allowZeroValuePreAuth, bool unattendedDevice, bool electronicCommerce, bool cnpBetting, string accountId, RegisterAccountOnFileRequest registerAccountOnFile)
@@ -1105,9 +1105,9 @@ namespace Torrador.CustomClient.Drivers
             var lang = ContainsData(overrideLang) ? overrideLang.ToUpper() : receipt.Lang.ToUpper();// ENGLISH OR FRENCH
             // Merchant copies are always in English. Only customer copies can be in French, and
             // any language other than English or French falls back to English.
-            if (merchantCopy || lang == "ENGLISH") return Torrador.CustomClient.MonerisCAN.ResourceManager.GetString(key);
-            else if (lang == "FRENCH") return Torrador.CustomClient.MonerisFR.ResourceManager.GetString(key);
-            else return Torrador.CustomClient.MonerisCAN.ResourceManager.GetString(key);
+            if (merchantCopy || lang == "ENGLISH") return Torrador.CustomClient.Drivers.MonerisCAN.ResourceManager.GetString(key);
+            else if (lang == "FRENCH") return Torrador.CustomClient.Drivers.MonerisFR.ResourceManager.GetString(key);
+            else return Torrador.CustomClient.Drivers.MonerisCAN.ResourceManager.GetString(key);
         }
 
         #endregion
@@ -1161,7 +1161,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnPaymentRefused != null)
             {
-                PaymentRefusedEventArgs e = new PaymentRefusedEventArgs(this, OciusTransactionResult.Failure, amount, 0.0M, 0.0M, "", "", "", tranDate, ""
+                PaymentRefusedEventArgs e = new PaymentRefusedEventArgs(this, OciusTransactionResult.Declined, amount, 0.0M, 0.0M, "", "", "", tranDate, ""
                     , terminalId, cardType, 0.0M, "", authCode, "", cardType, responseCode + ": " + errorMessage);
                 OnPaymentRefused(this, e);
                 AddLog(">> Raised Payment Refused Event");
@@ -1172,7 +1172,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnTokenRefused != null)
             {
-                TokenRefusedEventArgs e = new TokenRefusedEventArgs(this, OciusTransactionResult.Failure, "", "", "", "", tranDate == DateTime.MinValue ? DateTime.Now : tranDate, "", terminalId, cardType, 0.0M,
+                TokenRefusedEventArgs e = new TokenRefusedEventArgs(this, OciusTransactionResult.Declined, "", "", "", "", tranDate == DateTime.MinValue ? DateTime.Now : tranDate, "", terminalId, cardType, 0.0M,
                    "", "", "", captureMethod, responseCode + ": " + errorMessage);
                 OnTokenRefused(this, e);
                 AddLog(">> Raised Token Refused Event");

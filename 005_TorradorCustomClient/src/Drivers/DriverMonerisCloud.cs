@@ -7,8 +7,6 @@ using System.Xml.Serialization;
 using System.Windows.Forms;
 using Torrador.Win.DeviceHandling;
 using Torrador.Win.DeviceHandling.Devices;
-using Torrador.Win.DeviceHandling.Drivers;
-using Torrador.Win.DeviceHandling.SPRExtensions;
 using Torrador.Win.DeviceHandling.Plugins;
 using Torrador.CustomClient.Drivers.MonerisCloud;
 using System.Security.Cryptography.X509Certificates;
@@ -321,16 +319,16 @@ namespace Torrador.CustomClient.Drivers
 
         public override void RequestPayment(string merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, bool refund)
         {
-            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, false, false, false, false, false, false, false, false, false, false, string.Empty, RegisterAccountOnFileRequest.None);
+            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, false, false, false, false, false, false, false, false, false, false, string.Empty, RegisterAccountOnFileRequest.NotSet);
         }
 
         /// <summary>
         /// The overload taking a card type drops that value and forwards
-        /// RegisterAccountOnFileRequest.None.
+        /// RegisterAccountOnFileRequest.NotSet.
         /// </summary>
         public override void RequestPayment(string merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, bool refund, bool offline, bool forceOnline, bool cardholderNotPresent, bool authoriseOnly, bool continuousAuthority, bool recoveredTransaction, bool allowZeroValuePreAuth, bool unattendedDevice, bool electronicCommerce, bool cnpBetting, string accountId, PinpadCardType cardType)
         {
-            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, offline, forceOnline, cardholderNotPresent, authoriseOnly, continuousAuthority, recoveredTransaction, allowZeroValuePreAuth, unattendedDevice, electronicCommerce, cnpBetting, accountId, RegisterAccountOnFileRequest.None);
+            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, offline, forceOnline, cardholderNotPresent, authoriseOnly, continuousAuthority, recoveredTransaction, allowZeroValuePreAuth, unattendedDevice, electronicCommerce, cnpBetting, accountId, RegisterAccountOnFileRequest.NotSet);
         }
 
         /// <summary>
@@ -394,7 +392,7 @@ namespace Torrador.CustomClient.Drivers
             try
             {
                 _currentTransactionIsForToken = true;
-                RequestPayment(merchantAccountNumber, merchantReference, PurchaseAmount_ForToken, 0.00M, false, false, false, customerNotPresent, false, false, false, false, false, false, false, "", PinpadCardType.Unknown);
+                RequestPayment(merchantAccountNumber, merchantReference, PurchaseAmount_ForToken, 0.00M, false, false, false, customerNotPresent, false, false, false, false, false, false, false, "", PinpadCardType.Any);
             }
             catch (Exception ex)
             {
@@ -1060,7 +1058,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnPaymentRefused != null)
             {
-                var e = new PaymentRefusedEventArgs(this, OciusTransactionResult.TransactionDeclined,
+                var e = new PaymentRefusedEventArgs(this, OciusTransactionResult.Declined,
 
                     amount, 0.00m, 0.00m, "", "", "", tranDate, "", terminalId, cardType, 0.00m, "", authCode, "", cardType
                     , (responseCode + ": " + errorMessage));
@@ -1073,7 +1071,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnTokenRefused != null)
             {
-                var e = new TokenRefusedEventArgs(this, OciusTransactionResult.TransactionDeclined,
+                var e = new TokenRefusedEventArgs(this, OciusTransactionResult.Declined,
                 "", "", "", "", tranDate == DateTime.MinValue ? DateTime.Now : tranDate, "", terminalId, cardType, 0.00m, "", "", "", captureMethod, (responseCode + ": " + errorMessage));
                 OnTokenRefused(this, e);
                 AddLog(">> Raised Token Refused Event");

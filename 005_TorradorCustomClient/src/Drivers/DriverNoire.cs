@@ -138,12 +138,12 @@ namespace Torrador.CustomClient.Drivers
 
         public override void RequestPayment(String merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, Boolean refund)
         {
-            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, false, false, false, false, false, false, false, false, false, false, string.Empty, RegisterAccountOnFileRequest.RegisterCardFirstTransaction);
+            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, false, false, false, false, false, false, false, false, false, false, string.Empty, RegisterAccountOnFileRequest.Register);
         }
 
         public override void RequestPayment(String merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, Boolean refund, Boolean offline, Boolean forceOnline, Boolean cardholderNotPresent, Boolean authoriseOnly, Boolean continuousAuthority, Boolean recoveredTransaction, Boolean allowZeroValuePreAuth, Boolean unattendedDevice, Boolean electronicCommerce, Boolean cnpBetting, string accountId, PinpadCardType cardType)
         {
-            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, offline, forceOnline, cardholderNotPresent, authoriseOnly, continuousAuthority, recoveredTransaction, allowZeroValuePreAuth, unattendedDevice, electronicCommerce, cnpBetting, accountId, RegisterAccountOnFileRequest.RegisterCardFirstTransaction);
+            RequestPayment(merchantAccountNumber, merchantReference, amount, cashbackAmount, refund, offline, forceOnline, cardholderNotPresent, authoriseOnly, continuousAuthority, recoveredTransaction, allowZeroValuePreAuth, unattendedDevice, electronicCommerce, cnpBetting, accountId, RegisterAccountOnFileRequest.Register);
         }
 
         /// <summary>

@@ -224,7 +224,7 @@ namespace Torrador.CustomClient.Drivers
             if (OnPaymentRefused != null)
             {
                 // The refusal text has the form "<responseCode>: <errorMessage>".
-                var evt = new PaymentRefusedEventArgs(this as Device, OciusTransactionResult.ParameterRefusal, amount, 0, 0, "", "", "", tranDate, "", terminalId, cardType, 0, "", authCode, "", cardType, responseCode + ": " + errorMessage);
+                var evt = new PaymentRefusedEventArgs(this as Device, OciusTransactionResult.Declined, amount, 0, 0, "", "", "", tranDate, "", terminalId, cardType, 0, "", authCode, "", cardType, responseCode + ": " + errorMessage);
                 OnPaymentRefused(this, evt);
                 AddLog(">> Raised Payment Refused Event");
             }
@@ -266,7 +266,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnTokenRefused != null)
             {
-                var evt = new TokenRefusedEventArgs(this as Device, OciusTransactionResult.ParameterRefusal, "", "", "", "", tranDate, "", terminalId, cardType, 0, "", "", "", captureMethod, responseCode + ": " + errorMessage);
+                var evt = new TokenRefusedEventArgs(this as Device, OciusTransactionResult.Declined, "", "", "", "", tranDate, "", terminalId, cardType, 0, "", "", "", captureMethod, responseCode + ": " + errorMessage);
                 OnTokenRefused(this, evt);
                 AddLog(">> Raised Token Refused Event");
             }

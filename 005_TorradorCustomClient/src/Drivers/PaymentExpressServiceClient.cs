@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using System.Xml.XPath;
-using Torrador.Win.DeviceHandling.Utils;
 
 namespace Torrador.CustomClient.Drivers
 {
@@ -138,7 +137,7 @@ namespace Torrador.CustomClient.Drivers
 
         private void AddLog(String message)
         {
-            Utils.Utility.AddToLogFile(_logFile, HideKey(message));
+            Utility.AddToLogFile(_logFile, HideKey(message));
         }
 
         /// <summary>

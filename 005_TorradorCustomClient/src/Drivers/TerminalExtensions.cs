@@ -6,12 +6,12 @@ namespace Torrador.CustomClient.Drivers
 
     public static class TerminalExtensions
     {
-        public static bool HasErrored(TerminalReceipt receipt)
+        public static bool HasErrored(this TerminalReceipt receipt)
         {
             return (int)receipt.ErrorCode != 0;
         }
 
-        public static bool IsTransactionApproved(TerminalReceipt receipt)
+        public static bool IsTransactionApproved(this TerminalReceipt receipt)
         {
             // The response code is read only when there is no error and the terminal marked the
             // transaction completed; otherwise the result is false without parsing.
@@ -38,14 +38,14 @@ namespace Torrador.CustomClient.Drivers
             return false;
         }
 
-        public static bool CancelKeyPressed(TerminalReceipt receipt)
+        public static bool CancelKeyPressed(this TerminalReceipt receipt)
         {
             // Reads the PosPad error only when the error code is PosPad, so other errors never
             // reach GetPosPadError and its exceptions.
             return receipt.ErrorCode == TerminalException.ErrorCodes.PosPad && GetPosPadError(receipt.ErrorMessage) == 401;
         }
 
-        public static bool HasTimedout(TerminalReceipt receipt)
+        public static bool HasTimedout(this TerminalReceipt receipt)
         {
             return receipt.ErrorCode == TerminalException.ErrorCodes.PosPad && GetPosPadError(receipt.ErrorMessage) == 400;
         }
@@ -54,7 +54,7 @@ namespace Torrador.CustomClient.Drivers
         /// True only for a PosPad error whose number is in this list; every other error, PosPad or
         /// not, returns false.
         /// </summary>
-        public static bool RequiresInitialization(TerminalReceipt receipt)
+        public static bool RequiresInitialization(this TerminalReceipt receipt)
         {
             List<int> initializationRequired = new List<int>();
             initializationRequired.Add(160);
@@ -72,7 +72,7 @@ namespace Torrador.CustomClient.Drivers
             return false;
         }
 
-        public static DateTime? GetTransDateTime(TerminalReceipt receipt)
+        public static DateTime? GetTransDateTime(this TerminalReceipt receipt)
         {
             DateTime? transDateTime = null;
 
@@ -101,7 +101,7 @@ namespace Torrador.CustomClient.Drivers
             return transDateTime;
         }
 
-        public static string Serialize(TerminalReceipt receipt)
+        public static string Serialize(this TerminalReceipt receipt)
         {
             string receiptDetails = "";
 
@@ -145,7 +145,7 @@ namespace Torrador.CustomClient.Drivers
             return receiptDetails;
         }
 
-        public static bool HasCompleted(TerminalReceipt receipt)
+        public static bool HasCompleted(this TerminalReceipt receipt)
         {
             // Convert.ToBoolean accepts only "True" or "False" in any case, with surrounding
             // spaces; any other non-empty text throws FormatException.

@@ -277,7 +277,7 @@ namespace Torrador.CustomClient.Drivers
             if (e.Error != null)
             {
                 this.Invoke(new MethodInvoker(() => {
-                    Utils.Utility.AddToLogFile(_paymentExpressPinpad.Logfile, e.Error.Message);
+                    Utility.AddToLogFile(_paymentExpressPinpad.Logfile, e.Error.Message);
                 }));
                 return;
             }

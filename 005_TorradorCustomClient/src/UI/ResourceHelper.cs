@@ -24,13 +24,11 @@ namespace Torrador.CustomClient.UI
 		{
 			switch (status)
 			{
-				case ConnectionStatus.unknown:										return Strings.CONNECTSTATUS_UNKNOWN;
-				case ConnectionStatus.attempting_to_connect:		return Strings.CONNECTSTATUS_ATTEMPTING;
-				case ConnectionStatus.terminating_connection:		return Strings.CONNECTSTATUS_TERMINATING;
-				case ConnectionStatus.disconnected:							return Strings.CONNECTSTATUS_DISCONNECTED;
-				case ConnectionStatus.connected:								return Strings.CONNECTSTATUS_CONNECTED;
-				// A reconnect shows the same text as a first connect attempt.
-				case ConnectionStatus.attempting_reconnect:			return Strings.CONNECTSTATUS_ATTEMPTING;
+				case ConnectionStatus.Unknown:										return Strings.CONNECTSTATUS_UNKNOWN;
+				case ConnectionStatus.AttemptingToConnect:		return Strings.CONNECTSTATUS_ATTEMPTING;
+				case ConnectionStatus.Terminating:		return Strings.CONNECTSTATUS_TERMINATING;
+				case ConnectionStatus.Disconnected:							return Strings.CONNECTSTATUS_DISCONNECTED;
+				case ConnectionStatus.Connected:								return Strings.CONNECTSTATUS_CONNECTED;
 				default:																				return Strings.CONNECTSTATUS_UNKNOWN;
 			}
 		}
@@ -39,12 +37,11 @@ namespace Torrador.CustomClient.UI
 		{
 			switch (status)
 			{
-				case ConnectionStatus.unknown:										return Icons.statusunknown;
-				case ConnectionStatus.attempting_to_connect:		return Icons.statusconnecting;
-				case ConnectionStatus.terminating_connection:		return Icons.statusdisconnecting;
-				case ConnectionStatus.disconnected:							return Icons.statusdisconnected;
-				case ConnectionStatus.connected:								return Icons.statusconnected;
-				case ConnectionStatus.attempting_reconnect:			return Icons.statusconnecting;
+				case ConnectionStatus.Unknown:										return Icons.statusunknown;
+				case ConnectionStatus.AttemptingToConnect:		return Icons.statusconnecting;
+				case ConnectionStatus.Terminating:		return Icons.statusdisconnecting;
+				case ConnectionStatus.Disconnected:							return Icons.statusdisconnected;
+				case ConnectionStatus.Connected:								return Icons.statusconnected;
 				default:																				return Icons.statusunknown;
 			}
 		}
@@ -107,7 +104,7 @@ namespace Torrador.CustomClient.UI
 			tooltip += s;
 			tooltip += "\n";
 			// Quality is only listed while connected.
-			if (status == ConnectionStatus.connected)
+			if (status == ConnectionStatus.Connected)
 			{
 				s = Strings.TOOLTIP_QUALITY.Replace("%1", PerformanceIndexToString(performanceIndex, false));
 				tooltip += s;
@@ -129,7 +126,7 @@ namespace Torrador.CustomClient.UI
 		{
 			Icon icon = ConnectionStatusToIcon(status);
 
-			if (status == ConnectionStatus.connected)
+			if (status == ConnectionStatus.Connected)
 			{
 				if (pulse)		{ icon = Icons.statusconnected1; }
 			}

@@ -35,10 +35,10 @@ namespace Torrador.CustomClient.UI
         private frmDevices m_frmDevices = null;
 
         /// <summary>
-        /// Starts as NotInitialised so the first UpdateConnectionStatus call counts as startup,
+        /// Starts as Unknown so the first UpdateConnectionStatus call counts as startup,
         /// which has its own balloon rule.
         /// </summary>
-        private ConnectionStatus m_OldStatus = ConnectionStatus.NotInitialised;
+        private ConnectionStatus m_OldStatus = ConnectionStatus.Unknown;
         #endregion
 
         #region Constructor & Destructor
@@ -91,7 +91,7 @@ namespace Torrador.CustomClient.UI
                 }
             }
 
-            // Sets the initial icon and tooltip, and moves m_OldStatus off NotInitialised. The
+            // Sets the initial icon and tooltip, and moves m_OldStatus off Unknown. The
             // startup balloon can only come from this call.
             UpdateConnectionStatus();
         }
@@ -271,9 +271,9 @@ namespace Torrador.CustomClient.UI
             {
                 // Balloons appear only on a change of status. At startup only Problem alerts.
                 // Established at startup is silent.
-                if (this.m_OldStatus == ConnectionStatus.NotInitialised)
+                if (this.m_OldStatus == ConnectionStatus.Unknown)
                 {
-                    if (NewStatus == ConnectionStatus.Problem &&
+                    if (NewStatus == ConnectionStatus.Disconnected &&
                         Torrador.CustomClient.Configuration.AppConfiguration.ShowTooltipStartup == true)
                     {
                         this.notifyIcon1.BalloonTipTitle = Torrador.CustomClient.UI.Strings.BALLOONTIP_TITLE_STARTDISCONNECTED;
@@ -284,7 +284,7 @@ namespace Torrador.CustomClient.UI
                 }
                 else
                 {
-                    if (NewStatus == ConnectionStatus.Established &&
+                    if (NewStatus == ConnectionStatus.Connected &&
                         Torrador.CustomClient.Configuration.AppConfiguration.ShowTooltipConnected == true)
                     {
                         this.notifyIcon1.BalloonTipTitle = Strings.BALLOONTIP_TITLE_CONNECTED;
@@ -292,7 +292,7 @@ namespace Torrador.CustomClient.UI
                         this.notifyIcon1.BalloonTipIcon = ToolTipIcon.Info;
                         this.notifyIcon1.ShowBalloonTip(0);
                     }
-                    if (NewStatus == ConnectionStatus.Problem &&
+                    if (NewStatus == ConnectionStatus.Disconnected &&
                         Torrador.CustomClient.Configuration.AppConfiguration.ShowTooltipDisconnected == true)
                     {
                         this.notifyIcon1.BalloonTipTitle = Strings.BALLOONTIP_TITLE_DISCONNECTED;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using SimpleJSON;
 
 namespace Torrador.CustomClient.Drivers.GlobalPayments
 {

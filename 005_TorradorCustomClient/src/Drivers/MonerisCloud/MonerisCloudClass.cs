@@ -4,21 +4,6 @@ using System.Xml.Serialization;
 
 namespace Torrador.CustomClient.Drivers.MonerisCloud
 {
-	public class MonerisCloudResultEventArgs : EventArgs
-	{
-		private MonerisCloudResult _result;
-
-		public MonerisCloudResultEventArgs(MonerisCloudResult result)
-		{
-			_result = result;
-		}
-
-		public MonerisCloudResult Result
-		{
-			get { return _result; }
-		}
-	}
-
 	[XmlInclude(typeof(MonerisCloudRequestPair))]
 	[XmlInclude(typeof(MonerisCloudRequestPurchase))]
 	public class MonerisCloudRequestBase
@@ -31,7 +16,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 
 	public static class MonerisCloudResponseExtensions
 	{
-		public static bool HasCompleted(MonerisCloudResult result)
+		public static bool HasCompleted(this MonerisCloudResult result)
 		{
 			// Only a transaction receipt counts as completed. A validation receipt does not.
 			return result.ResponseType == MonerisCloudResponseType.TransactionReceipt;
@@ -41,7 +26,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 		/// For receipts, the receipt's own Error flag decides. Otherwise only the Error and
 		/// Exception response types count as errors.
 		/// </summary>
-		public static bool HasErrored(MonerisCloudResult result)
+		public static bool HasErrored(this MonerisCloudResult result)
 		{
 			if(result.ResponseType == MonerisCloudResponseType.TransactionReceipt)
 			{
@@ -57,7 +42,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 				result.ResponseType == MonerisCloudResponseType.Exception;
 		}
 
-		public static string GetError(MonerisCloudResult result)
+		public static string GetError(this MonerisCloudResult result)
 		{
 			if(HasErrored(result))
 			{
@@ -98,7 +83,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 		/// <summary>
 		/// A PinPadTimeout error code counts as a timeout even when the TimedOut flag is false.
 		/// </summary>
-		public static bool HasTimedout(MonerisCloudResult result)
+		public static bool HasTimedout(this MonerisCloudResult result)
 		{
 			if(result.ResponseType == MonerisCloudResponseType.TransactionReceipt)
 			{
@@ -124,7 +109,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 		/// Approval needs no timeout, no error and a transaction receipt, with a numeric response
 		/// code. A non-numeric code throws instead of returning false.
 		/// </summary>
-		public static bool IsTransactionApproved(MonerisCloudResult result)
+		public static bool IsTransactionApproved(this MonerisCloudResult result)
 		{
 			if(!HasTimedout(result) && !HasErrored(result) && HasCompleted(result))
 			{
@@ -185,7 +170,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 			}
 		}
 
-		public static bool CancelKeyPressed(MonerisCloudResult result)
+		public static bool CancelKeyPressed(this MonerisCloudResult result)
 		{
 			if (result.ResponseType == MonerisCloudResponseType.TransactionReceipt)
 			{
@@ -201,7 +186,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 			return false;
 		}
 
-		public static bool RequiresInitialization(MonerisCloudResult result)
+		public static bool RequiresInitialization(this MonerisCloudResult result)
 		{
 			if(result.ResponseType == MonerisCloudResponseType.TransactionReceipt)
 			{
@@ -224,7 +209,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 		}
 
 
-		public static DateTime? GetTransDateTime(MonerisCloudResult result)
+		public static DateTime? GetTransDateTime(this MonerisCloudResult result)
 		{
 			DateTime? dateTime = null;
 
@@ -241,7 +226,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 		/// "15-03-07" with "14:05:09" gives 2015-03-07 14:05:09. Missing parts or non-numeric parts
 		/// throw.
 		/// </summary>
-		public static DateTime? GetTransDateTime(MonerisCloudResponseTransactionReceipt receipt)
+		public static DateTime? GetTransDateTime(this MonerisCloudResponseTransactionReceipt receipt)
 		{
 			DateTime? dateTime = null;
 
@@ -263,7 +248,7 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
 		/// Enums are written as camel-case names instead of numbers, and null properties are left
 		/// out of the JSON.
 		/// </summary>
-		public static string SerializeObject(object value)
+		public static string SerializeObject(this object value)
 		{
 			return Newtonsoft.Json.JsonConvert.SerializeObject(value, new Newtonsoft.Json.JsonSerializerSettings()
 			{

@@ -128,8 +128,6 @@ namespace Torrador.CustomClient.Drivers.MonerisCloud
     }
 
 
-    public delegate void MonerisCloudResultHandler(object sender, MonerisCloudResultEventArgs e);
-
 
     #endregion
 }
