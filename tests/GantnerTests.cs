@@ -21,7 +21,8 @@ namespace Tests
     /// So the tests of this class run one at a time, detach their own handlers, wait for states
     /// rather than for single events, and keep the config files until the class is done.
     /// </summary>
-    public class GantnerTests : IClassFixture<GantnerTests.TempFolder>
+    [Collection("GAT")]
+    public class GantnerTests
     {
         private const string Password = "secret";
         private const string OneLocker = "<Devices><GATAccess><Id>Locker1</Id><IpAddress>10.0.0.5</IpAddress><Port>3001</Port></GATAccess></Devices>";
@@ -200,6 +201,12 @@ namespace Tests
                 Thread.Sleep(50);
             }
             return true;
+        }
+
+        /// <summary>Shared by the classes of the "GAT" collection: the files outlive every client of both.</summary>
+        [CollectionDefinition("GAT")]
+        public class GatCollection : ICollectionFixture<TempFolder>
+        {
         }
 
         public class TempFolder : IDisposable

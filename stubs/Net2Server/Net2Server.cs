@@ -1,8 +1,8 @@
 // STAND-IN for a Paxton Net2 server (the access-control server that commands door controllers), which
 // can't be had here. Loopback only. It holds operators, passwords and doors given to it, answers the
 // line protocol of the OemClient stand-in, records the doors it was asked to open and monitor, and
-// pushes an access event to every client when PresentCard is called (or "card <address> <number>"
-// is typed on its console).
+// pushes an access event to every client monitoring that door's controller when PresentCard is
+// called (or "card <address> <number>" is typed on its console).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,8 @@ namespace Net2Server
         public const int AccessDeniedInvalidCard = 23;
 
         private readonly TcpListener _listener;
-        private readonly List<StreamWriter> _clients = new List<StreamWriter>();
+        /// <summary>Each connection with the controller addresses it monitors.</summary>
+        private readonly Dictionary<StreamWriter, HashSet<int>> _clients = new Dictionary<StreamWriter, HashSet<int>>();
         public Dictionary<int, string> Operators = new Dictionary<int, string>();
         public Dictionary<int, string> Passwords = new Dictionary<int, string>();
         public Dictionary<int, string> Doors = new Dictionary<int, string>();
@@ -54,21 +55,22 @@ namespace Net2Server
         public void PresentCard(int address, int cardNumber, int eventType = AccessDeniedInvalidCard)
         {
             lock (_clients)
-                foreach (StreamWriter w in _clients)
-                    w.WriteLine("EVENT " + eventType + " " + address + " " + cardNumber);
+                foreach (var c in _clients.Where(c => c.Value.Contains(address)))
+                    c.Key.WriteLine("EVENT " + eventType + " " + address + " " + cardNumber);
         }
 
         private void Serve(TcpClient client)
         {
             StreamWriter w = new StreamWriter(client.GetStream()) { AutoFlush = true };
-            lock (_clients) _clients.Add(w);
+            HashSet<int> monitored = new HashSet<int>();
+            lock (_clients) _clients.Add(w, monitored);
             try
             {
                 StreamReader r = new StreamReader(client.GetStream());
                 string line;
                 while ((line = r.ReadLine()) != null)
                 {
-                    string answer = Answer(line.Split(new[] { ' ' }, 3));
+                    string answer = Answer(line.Split(new[] { ' ' }, 3), monitored);
                     lock (_clients) w.WriteLine(answer);
                 }
             }
@@ -76,7 +78,7 @@ namespace Net2Server
             lock (_clients) _clients.Remove(w);
         }
 
-        private string Answer(string[] f)
+        private string Answer(string[] f, HashSet<int> monitored)
         {
             switch (f[0])
             {
@@ -88,6 +90,7 @@ namespace Net2Server
                 case "MONITOR":
                     if (!Doors.ContainsKey(int.Parse(f[1]))) return "FAIL";
                     lock (Monitored) Monitored.Add(int.Parse(f[1]));
+                    lock (_clients) monitored.Add(int.Parse(f[1]));
                     return "OK";
                 case "OPEN":
                     if (!Doors.ContainsKey(int.Parse(f[1]))) return "FAIL";
@@ -116,6 +119,8 @@ namespace Net2Server
                 if (f[0] == "card" && f.Length == 3)
                     server.PresentCard(int.Parse(f[1]), int.Parse(f[2]));
             }
+            // No console input (started in the background): serve until killed.
+            Thread.Sleep(Timeout.Infinite);
         }
     }
 }

@@ -178,7 +178,7 @@ namespace Torrador.CustomClient.Drivers
                     // Unlisted negative results come without a record, only a description. The
                     // terminal's negative codes are the OciusTransactionResult values.
                     OciusTransactionResult result = r != null && (int)r.Result < 0 ? (OciusTransactionResult)(int)r.Result : OciusTransactionResult.Declined;
-                    string reason = r != null && Utility.ContainsData(r.CustomerVerificationMethod) ? r.CustomerVerificationMethod : e.StatusDescription;
+                    string reason = r != null && Utility.ContainsData(r.CustomerVerificationMethod) ? r.CustomerVerificationMethod.Trim() : e.StatusDescription;
                     if (r == null)
                         r = new TRecordResponse();
                     if (Finish() == Request.Token)

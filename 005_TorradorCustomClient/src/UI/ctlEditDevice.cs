@@ -116,11 +116,12 @@ namespace Torrador.CustomClient.UI
             // 
             // tblSettings
             // 
-            this.tblSettings.AutoScroll = true;
+            this.tblSettings.AutoSize = true;
+            this.tblSettings.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.tblSettings.ColumnCount = 2;
             this.tblSettings.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 45F));
             this.tblSettings.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 55F));
-            this.tblSettings.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tblSettings.Dock = System.Windows.Forms.DockStyle.Top;
             this.tblSettings.Name = "tblSettings";
             this.tblSettings.TabIndex = 1;
             // 
@@ -128,6 +129,7 @@ namespace Torrador.CustomClient.UI
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScroll = true;
             this.Controls.Add(this.tblSettings);
             this.Controls.Add(this.chkEnabled);
             this.Name = "ctlEditDevice";

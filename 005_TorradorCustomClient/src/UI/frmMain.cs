@@ -269,8 +269,8 @@ namespace Torrador.CustomClient.UI
             // display notification
             if (NewStatus != this.m_OldStatus)
             {
-                // Balloons appear only on a change of status. At startup only Problem alerts.
-                // Established at startup is silent.
+                // Balloons appear only on a change of status. At startup only Disconnected alerts.
+                // Connected at startup is silent.
                 if (this.m_OldStatus == ConnectionStatus.Unknown)
                 {
                     if (NewStatus == ConnectionStatus.Disconnected &&
@@ -349,6 +349,9 @@ namespace Torrador.CustomClient.UI
                     // from the tray.
                     components.Dispose();
                 }
+                // Mono's NotifyIcon(IContainer) does not join the container, so the icon is
+                // disposed here too; otherwise its finalizer removes it after the display closed.
+                notifyIcon1.Dispose();
             }
             base.Dispose(disposing);
         }
