@@ -1,19 +1,31 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Windows.Forms;
 using DALTATO.OciusCtrl;
 using OciusStub;
+using Torrador.CustomClient;
+using Torrador.CustomClient.Configuration;
+using Torrador.CustomClient.Drivers;
+using Torrador.Win.DeviceHandling.Comms;
+using Torrador.Win.DeviceHandling.Devices;
+using Torrador.Win.DeviceHandling.Plugins.OciusWindowless;
 using Xunit;
+using Message = Torrador.Win.DeviceHandling.Comms.Message;
+using Ocius = DALTATO.OciusCtrl.Ocius;
 
 namespace Tests
 {
     /// <summary>
-    /// Part 010's socket control against the Ocius service stand-in on free loopback ports.
+    /// The Ocius service stand-in on free loopback ports, driven by part 010's socket control, by
+    /// the windowless plug-in, and through the program by the OciusPayware and Ocius drivers.
     /// </summary>
     public class OciusTests
     {
@@ -156,10 +168,234 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void WindowlessPlugin_LoadsAndStopsAtTheControlsConstructor_ItsHandlerMapsResults()
+        {
+            // 008's builder loads the plug-in beside the program; its Initialize subscribes to the
+            // control's messages and then builds part 010's control, which Mono cannot compile.
+            IOciusWindowless plugin = OciusWindowlessBuilder.GetOciusWindowless();
+            Exception stop = Record.Exception(() => plugin.Initialize("", "127.0.0.1", 1, "PDF", Path.GetTempPath(), "r.txt"));
+            Assert.Contains("System.Printing", stop.Message);
+
+            var paid = new List<PaymentSuccessfullEventArgs>();
+            var cancelled = new List<Torrador.Win.DeviceHandling.Plugins.OciusWindowless.PaymentCancelledEventArgs>();
+            plugin.OnPaymentSuccessfull += a => paid.Add(a);
+            plugin.OnPaymentCancelled += a => cancelled.Add(a);
+            using (OciusServer server = startServer())
+            using (Control010 ctl = new Control010(server, "1234", "5678"))
+            {
+                Assert.True(ctl.Ocius.SendTxnRecord("12.50", "W1", "A1"));
+                ctl.WaitFor(Ocius.StatusCodes.SuccesfullPayment);
+                ctl.WaitUntilIdle();
+                ctl.Clear();
+                server.HoldCard = true;
+                Assert.True(ctl.Ocius.SendTxnRecord("3", "W2", "A1"));
+                ctl.WaitFor(Ocius.StatusCodes.AwaitingCard);
+                server.CancelOnTerminal();
+                ctl.WaitFor(Ocius.StatusCodes.TransactionCancelled);
+            }
+            PaymentSuccessfullEventArgs sale = Assert.Single(paid);
+            Assert.Equal(12.50m, sale.Amount);
+            Assert.Equal("22160001", sale.TerminalId);
+            Assert.NotEqual("", sale.AuthCode);
+            Assert.Equal("Transaction Cancelled", Assert.Single(cancelled).Message);
+        }
+
+        [Fact]
+        public void Payware_LoginThenAnotherAccountReplacesItWithTheManagerPin()
+        {
+            using (OciusServer server = startServer())
+            using (ProgramRig rig = new ProgramRig(payware(server)))
+            {
+                paywareLogin(rig, "5678");
+                Assert.Equal("1234", server.LoggedInUser);
+
+                using (Dialogs.Answer(f => f is frmOciusPaywareLogin && Dialogs.Find(f, "pnlUserInput").Visible
+                    ? Dialogs.Type(f, "txtInput", "9999", "btnReplaceAccount") : null))
+                    rig.Receive(3, "PAYMENTLOGIN", "USERID", "4321", "PASSWORD", "8765", "OPTIONS", "");
+
+                Assert.Equal("4321", server.LoggedInUser);
+                Assert.Contains("CONTTXN,34,MGRPIN=9999", server.Requests);
+                Assert.Empty(rig.Sent);
+            }
+        }
+
+        [Fact]
+        public void Payware_SaleAnswersTheCashbackReferralSignatureAndReceiptPrompts()
+        {
+            using (OciusServer server = startServer())
+            using (ProgramRig rig = new ProgramRig(payware(server)))
+            {
+                paywareLogin(rig, "5678");
+                foreach (string prompt in new[] { "cashback", "referral", "signature", "receipt" })
+                    server.Prompts.Add(prompt);
+
+                using (Dialogs.Answer(f => !(f is frmOciusPaywarePinpad) ? null
+                    : Dialogs.Find(f, "txtInput").Visible ? Dialogs.Type(f, "txtInput", "AB12CD", "btnYes") : Dialogs.Click(f, "btnYes")))
+                    rig.Receive(3, "REQUESTPAYMENT", ProgramRig.Payment("INV42", "25.00", false));
+
+                Assert.Equal(new[] { "CONTTXN,30", "CONTTXN,7,AUTHCODE=AB12CD", "CONTTXN,3", "CONTTXN,73" }, server.Requests.Where(r => r.StartsWith("CONTTXN")).ToArray());
+                Message paid = rig.Single("PAYMENTRECEIVED");
+                Assert.Equal(new[] { "25.00", "AB12CD", "SIGNATURE VERIFIED", "22160001" },
+                    ProgramRig.Values(paid, "TRANSACTIONVALUE", "AUTHORISATIONCODE", "CUSTOMERVERIFICATIONMETHOD", "TERMINALID"));
+                Assert.Equal(new[] { "SALE", "True", "INV42", "25.00" }, ProgramRig.Values(rig.Single("SAVEPAYMENTDATA"), "TRANTYPE", "APPROVED", "ORDERID", "AMOUNT"));
+            }
+        }
+
+        [Fact]
+        public void Payware_RefundAndTokenRegistration()
+        {
+            using (OciusServer server = startServer())
+            using (ProgramRig rig = new ProgramRig(payware(server)))
+            {
+                paywareLogin(rig, "5678");
+                rig.Receive(3, "REQUESTPAYMENT", ProgramRig.Payment("RF7", "4.20", true));
+                rig.Receive(3, "REQUESTTOKEN", "MERCHANTACCOUNTNUMBER", "M1", "MERCHANTREFERENCE", "TK1", "CARDHOLDERNOTPRESENT", "False", "ACCOUNTID", "");
+
+                string[][] records = server.Requests.Where(r => r.StartsWith("T,")).Select(r => r.Split(',')).ToArray();
+                Assert.Equal(new[] { "02", "4.20", "1" }, new[] { records[0][2], records[0][10], records[0][26] });
+                Assert.Equal(new[] { "01", "0.00", "3" }, new[] { records[1][2], records[1][10], records[1][26] });
+                Assert.Equal("4.20", ProgramRig.Values(rig.Single("PAYMENTRECEIVED"), "TRANSACTIONVALUE")[0]);
+                Assert.Equal("REFUND", ProgramRig.Values(rig.Single("SAVEPAYMENTDATA"), "TRANTYPE")[0]);
+                Assert.StartsWith("TKN", ProgramRig.Values(rig.Single("TOKENGENERATED"), "GENERATEDTOKEN")[0]);
+            }
+        }
+
+        [Fact]
+        public void Payware_ReportCommandAndConfigureWindowButtons_ThenLogout()
+        {
+            using (OciusServer server = startServer())
+            using (ProgramRig rig = new ProgramRig(payware(server)))
+            {
+                paywareLogin(rig, "5678");
+                rig.Receive(3, "REQUESTCUSTOMCOMMANDONPAYMENTDEVICE", "COMMAND", "REP,2");
+                Assert.Equal(new[] { "False", "Command triggered" }, ProgramRig.Values(rig.Single("CUSTOMCOMMANDONPAYMENTDEVICECALLBACK"), "ISERROR", "MESSAGE"));
+
+                // Z - Report, and once its window has closed, Close.
+                bool clicked = false;
+                using (Dialogs.Answer(f => !(f is frmOciusPaywareConfiguration) || Application.OpenForms.OfType<frmOciusPaywareReports>().Any() ? null
+                    : !clicked ? Dialogs.Click(f, "btnReportsZ", () => clicked = true) : Dialogs.Click(f, "btnClose")))
+                    ((IHasExtraConfig)rig.Devices.GetDeviceById(3)).ExtraConfigure();
+                rig.Receive(3, "PAYMENTLOGOUT");
+                Assert.True(Pump.Until(() => server.LoggedInUser == null));
+
+                Assert.Equal(new[] { "REP,2", "REP,1", "O,0" }, server.Requests.Skip(1));
+            }
+        }
+
+        [Fact]
+        public void Payware_RefusedLoginDeclinedAndCancelledSales_NoService()
+        {
+            ProgramRig rig;
+            using (OciusServer server = startServer())
+            {
+                rig = new ProgramRig(payware(server));
+                paywareLogin(rig, "0000");
+                Assert.Equal("PAYMENTERROR", rig.Sent.Last().Subject);
+                paywareLogin(rig, "5678");
+                server.CardLimit = 10m;
+                rig.Receive(3, "REQUESTPAYMENT", ProgramRig.Payment("D1", "10.01", false));
+                Assert.Equal(new[] { "7", "5: Declined" }, ProgramRig.Values(rig.Single("PAYMENTREFUSED"), "TRANSACTIONRESULT", "ErrorString"));
+                server.HoldCard = true;
+                using (Dialogs.Answer(f => f is frmOciusPaywarePinpad && server.StatusSent.Last().Contains(",3,Awaiting Card") ? server.CancelOnTerminal : (Action)null))
+                    rig.Receive(3, "REQUESTPAYMENT", ProgramRig.Payment("C1", "5.00", false));
+                Assert.Equal("Cancelled", ProgramRig.Values(rig.Single("PAYMENTCANCELLED"), "ERRORMSG")[0]);
+            }
+            using (rig)
+            {
+                paywareLogin(rig, "5678");
+                Assert.StartsWith("Login Error:", ProgramRig.Values(rig.Sent.Last(), "ERRORMSG")[0]);
+            }
+        }
+
+        [Fact]
+        public void Ocius_LoginSaleAndCardNotPresentSaleWithConfirmedAuthorisation()
+        {
+            using (OciusServer server = startServer())
+            using (ProgramRig rig = new ProgramRig(ocius(server)))
+            {
+                rig.Receive(4, "PAYMENTLOGIN", "USERID", "1234", "PASSWORD", "5678", "OPTIONS", "*");
+                rig.WaitForNotice("Login Success");
+                rig.Receive(4, "REQUESTPAYMENT", ProgramRig.Payment("OC1", "15.75", false));
+                rig.WaitFor("PAYMENTRECEIVED");
+                rig.Receive(4, "REQUESTPAYMENT", ProgramRig.Payment("OC2", "5.75", false, notPresent: true));
+                Assert.True(Pump.Until(() => rig.Sent.Count == 2));
+
+                Assert.Equal(new[] { "L2,1234,5678,*", "T,,01,0000,,,,,,,15.75,,,,,,,,,,,,OC1,AC1,,,1,,1,1", "T,,01,1000,,,,,,,5.75,,,,,,,,,,,,OC2,AC1,,,1,,1,1", "CONTTXN,20" },
+                    server.Requests);
+                Assert.Equal(new[] { "15.75", "ICC" }, ProgramRig.Values(rig.Sent[0], "TRANSACTIONVALUE", "CAPTUREMETHOD"));
+                Assert.Equal(new[] { "PAYMENTRECEIVED", "5.75", "KEYED" }, new[] { rig.Sent[1].Subject }.Concat(ProgramRig.Values(rig.Sent[1], "TRANSACTIONVALUE", "CAPTUREMETHOD")));
+            }
+        }
+
+        [Fact]
+        public void Ocius_RefusedLoginDeclinedAndCancelledSales_NoService()
+        {
+            ProgramRig rig;
+            using (OciusServer server = startServer())
+            {
+                rig = new ProgramRig(ocius(server));
+                rig.Receive(4, "PAYMENTLOGIN", "USERID", "1234", "PASSWORD", "0000", "OPTIONS", "*");
+                rig.WaitForNotice("Invalid User ID or PIN");
+                rig.Receive(4, "PAYMENTLOGIN", "USERID", "1234", "PASSWORD", "5678", "OPTIONS", "*");
+                rig.WaitForNotice("Login Success");
+                server.CardLimit = 10m;
+                rig.Receive(4, "REQUESTPAYMENT", ProgramRig.Payment("D1", "10.01", false));
+                Assert.Equal(new[] { "7", "Declined" }, ProgramRig.Values(rig.WaitFor("PAYMENTREFUSED"), "TRANSACTIONRESULT", "ErrorString"));
+                server.HoldCard = true;
+                rig.Receive(4, "REQUESTPAYMENT", ProgramRig.Payment("C1", "5.00", false));
+                Assert.True(Pump.Until(() => server.StatusSent.Last().Contains(",3,Awaiting Card")));
+                rig.Receive(4, "PAYMENTCANCEL");
+                Assert.Equal("Transaction Cancelled", ProgramRig.Values(rig.WaitFor("PAYMENTCANCELLED"), "ERRORMSG")[0]);
+                Assert.Equal(new[] { "PAYMENTREFUSED", "PAYMENTCANCELLED" }, rig.Sent.Select(m => m.Subject));
+            }
+            using (rig)
+            {
+                rig.Receive(4, "REQUESTPAYMENT", ProgramRig.Payment("N1", "1.00", false));
+                Assert.StartsWith("Ocius communication error:", ProgramRig.Values(rig.WaitFor("PAYMENTERROR"), "ERRORMSG")[0]);
+            }
+        }
+
+        [Fact]
+        public void PaywareRecords_FieldsInOrder_ResponseNeedsEighteenFields()
+        {
+            string record = OciusPaywareCommunicator.BuildTxnCmd(new TRecord { transType = 2, modifier = 1000, TxnValue = "7.25", TxnReference = "R9", AccoundID = "77", RegisterForAccount = 3 });
+            Assert.Equal("T,,02,1000,,,,,,,7.25,,,,,,,,,,,,R9,77,,,3,,1,1" + Environment.NewLine, record);
+
+            TRecordResponse full = OciusPaywareCommunicator.BuildTxnResponse("0,1,12.50,0.00,0.00,4761****0119,2812,,,20240131235958,M1,T1,VISA,,0042,AUTH1,,PIN VERIFIED,ICC" + new string(',', 21) + "1");
+            Assert.Equal(new DateTime(2024, 1, 31, 23, 59, 58), full.TxnDateTime);
+            Assert.Equal(new[] { "12.50", "AUTH1", "PIN VERIFIED", "ICC", "1" }, new[] { full.TotalTxnValueProcessed, full.AuthCode, full.CustomerVerificationMethod, full.CaptureMethod, full.CardSchemeNo });
+            Assert.Throws<IndexOutOfRangeException>(() => OciusPaywareCommunicator.BuildTxnResponse("-85,1,0.00"));
+        }
+
+        /// <summary>
+        /// Logs in, then lets the login window's closed status connection finish: under Mono its
+        /// pending read ends with "interrupted" a moment after it was closed, and an error from it
+        /// would reach the next window the driver opens (the communicator raises errors of any of
+        /// its status connections).
+        /// </summary>
+        private static void paywareLogin(ProgramRig rig, string pin)
+        {
+            rig.Receive(3, "PAYMENTLOGIN", "USERID", "1234", "PASSWORD", pin, "OPTIONS", "");
+            Pump.Until(() => false, 300);
+        }
+
+        private static string payware(OciusServer server)
+        {
+            return string.Format("<PaymentDevice Id='3' Driver='OciusPayware'><IpAddress>127.0.0.1</IpAddress><TxnPort>{0}</TxnPort><StatusPort>{1}</StatusPort></PaymentDevice>",
+                server.TxnPort, server.StatusPort);
+        }
+
+        private static string ocius(OciusServer server)
+        {
+            return string.Format("<PaymentDevice Id='4' Driver='Ocius'><IpAddress>127.0.0.1</IpAddress><IpPort>{0}</IpPort><Timeout>10</Timeout></PaymentDevice>", server.TxnPort);
+        }
+
         private static OciusServer startServer()
         {
-            OciusServer server = new OciusServer(0, 0) { StepDelayMs = 5, CardTimeoutMs = 10000 };
+            OciusServer server = new OciusServer(0, 0) { StepDelayMs = 5, CardTimeoutMs = 10000, ManagerPin = "9999" };
             server.Users["1234"] = "5678";
+            server.Users["4321"] = "8765";
             server.Start();
             return server;
         }
@@ -205,6 +441,11 @@ namespace Tests
                 return Messages.First(m => m.StatusCode == code);
             }
 
+            public void Clear()
+            {
+                lock (_messages) _messages.Clear();
+            }
+
             /// <summary>The control takes no new command until the service has closed the last transaction connection.</summary>
             public void WaitUntilIdle()
             {
@@ -227,6 +468,152 @@ namespace Tests
                 Ocius.MessageReceived -= collect;
                 Pump.Until(() => !Ocius.TxnInProgress, 3000);
             }
+        }
+    }
+
+    /// <summary>
+    /// The program around devices loaded from a devices XML and started as its Main starts them;
+    /// requests go in through its message handling and what it sends, and the devices' notices,
+    /// are collected.
+    /// </summary>
+    internal sealed class ProgramRig : IDisposable
+    {
+        private readonly List<Message> _sent = new List<Message>();
+        private readonly List<string> _notices = new List<string>();
+        private readonly Control _invoker = new Control();
+
+        public ProgramRig(string devicesXml)
+        {
+            _invoker.CreateControl();
+            Devices = ConfigurationController.GetConfiguredDevices("<Devices>" + devicesXml + "</Devices>", true);
+            Program = new CustomClientProgram(Devices, _invoker);
+            Program.OnMessageSent += m => { if (m.DeviceId > 0) lock (_sent) _sent.Add(m); };
+            try
+            {
+                foreach (Device device in Devices)
+                {
+                    if (device is ISupportsNotifyMessage)
+                        ((ISupportsNotifyMessage)device).OnNotifyMessage += (s, e) => { lock (_notices) _notices.Add(e.Message); };
+                    ((IDriver)device).DeviceInitialize();
+                }
+            }
+            catch (Exception)
+            {
+                ((IDisposable)Program.Communicator).Dispose();
+                _invoker.Dispose();
+                throw;
+            }
+        }
+
+        public DeviceCollection Devices { get; private set; }
+        public CustomClientProgram Program { get; private set; }
+        public List<Message> Sent { get { lock (_sent) return _sent.ToList(); } }
+        public List<string> Notices { get { lock (_notices) return _notices.ToList(); } }
+
+        public static string[] Payment(string reference, string amount, bool refund, bool notPresent = false)
+        {
+            return new[] { "MERCHANTACCOUNTNUMBER", "M1", "MERCHANTREFERENCE", reference, "AMOUNT", amount, "CASHBACKAMOUNT", "0", "REFUND", refund.ToString(),
+                "OFFLINE", "False", "FORCEONLINE", "False", "CARDHOLDERNOTPRESENT", notPresent.ToString(), "AUTHORISEONLY", "False", "CONTINUOUSAUTHORITY", "False",
+                "RECOVEREDTRANSACTION", "False", "ALLOWZEROVALUE", "False", "UNATTENDEDDEVICE", "False", "ELECTRONICCOMMERCE", "False", "ALLOWCNPBETTING", "False", "ACCOUNTID", "AC1" };
+        }
+
+        public static string[] Values(Message message, params string[] names)
+        {
+            return names.Select(n => message.MessageParameters[n].Value).ToArray();
+        }
+
+        public void Receive(int deviceId, string subject, params string[] nameValues)
+        {
+            Message message = new Message(deviceId, subject);
+            for (int i = 0; i < nameValues.Length; i += 2)
+                message.MessageParameters.Add(new MessageParameter(nameValues[i], nameValues[i + 1]));
+            Program.Communicator_MessageReceived(message);
+        }
+
+        public Message Single(string subject)
+        {
+            return Assert.Single(Sent, m => m.Subject == subject);
+        }
+
+        public Message WaitFor(string subject)
+        {
+            Assert.True(Pump.Until(() => Sent.Any(m => m.Subject == subject)), "no " + subject + " in " + string.Join(", ", Sent.Select(m => m.Subject)));
+            return Sent.Last(m => m.Subject == subject);
+        }
+
+        public void WaitForNotice(string text)
+        {
+            Assert.True(Pump.Until(() => Notices.Contains(text)), "no '" + text + "' in " + string.Join(" | ", Notices));
+        }
+
+        public void Dispose()
+        {
+            foreach (IDriver driver in Devices)
+                driver.DeviceTerminate();
+            Program.ClearGracefully();
+            ((IDisposable)Program.Communicator).Dispose();
+            _invoker.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Answers the program's modal windows: a timer, which their modal loops also run, offers every
+    /// visible window to a chooser; what it returns is done later from the message queue, so that
+    /// a window it opens runs its own loop. All windows are disposed after 20 s, ending a stuck call.
+    /// </summary>
+    internal static class Dialogs
+    {
+        public static IDisposable Answer(Func<Form, Action> choose)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            Stopwatch watch = Stopwatch.StartNew();
+            bool pending = false;
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+                {
+                    if (watch.ElapsedMilliseconds > 20000)
+                    {
+                        form.Dispose();
+                        continue;
+                    }
+                    Action act = pending ? null : choose(form);
+                    if (act == null)
+                        continue;
+                    pending = true;
+                    form.BeginInvoke((MethodInvoker)(() => { pending = false; act(); }));
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        public static Control Find(Form form, string name)
+        {
+            return form.Controls.Find(name, true).Single();
+        }
+
+        public static Action Click(Form form, string button, Action then = null)
+        {
+            Control b = Find(form, button);
+            if (!b.Visible || !b.Enabled)
+                return null;
+            return () => { if (then != null) then(); ((Button)b).PerformClick(); };
+        }
+
+        public static Action Type(Form form, string box, string text, string button)
+        {
+            Action click = Click(form, button);
+            return click == null ? null : (Action)(() => { Find(form, box).Text = text; click(); });
+        }
+
+        /// <summary>Mono's MessageBox window: its text and the button giving the result asked for.</summary>
+        public static Action MessageBox(Form form, List<string> texts, DialogResult press)
+        {
+            if (form.GetType().Name != "MessageBoxForm")
+                return null;
+            Button button = form.Controls.OfType<Button>().FirstOrDefault(b => b.DialogResult == press) ?? form.Controls.OfType<Button>().First();
+            return () => { texts.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)); button.PerformClick(); };
         }
     }
 }

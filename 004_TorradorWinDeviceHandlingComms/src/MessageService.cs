@@ -127,7 +127,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 
         public void Initialize()
         {
-            string remoteAddress = "net.pipe://lgd/" + _sourceId;
+            string remoteAddress = "net.pipe://localhost/" + _sourceId; // the host of a pipe name is ignored on Windows; Mono opens only localhost
 
             _serviceHost = new ServiceHost(this);
             NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);

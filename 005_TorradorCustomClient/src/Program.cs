@@ -31,7 +31,7 @@ namespace Torrador.CustomClient
             {
                 devices = ConfigurationController.GetConfiguredDevices();
             }
-            catch (ConfigurationException ex)
+            catch (Exception ex) when (ex is ConfigurationException || ex is System.IO.IOException) // a missing devices file too
             {
                 MessageBox.Show(ex.Message, Strings.APP_IDENTIFIER, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
@@ -43,6 +43,7 @@ namespace Torrador.CustomClient
             invoker.CreateControl();
 
             CustomClientProgram program = new CustomClientProgram(devices, invoker);
+            // Built before the drivers start, so the balloons they raise while starting are shown.
             frmMain main = new frmMain(program);
 
             // A driver that fails to start is reported; the others still start.
@@ -65,6 +66,10 @@ namespace Torrador.CustomClient
             Application.Run();
 
             program.ClearGracefully();
+            // The file link writes its queue on a timer that stops with the loop: disposing it writes TERMINATELINK.
+            IDisposable link = program.Communicator as IDisposable;
+            if (link != null)
+                link.Dispose();
             foreach (Device device in devices)
             {
                 IDriver driver = device as IDriver;

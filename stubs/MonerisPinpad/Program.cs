@@ -29,10 +29,12 @@ namespace MonerisPinpad
                         Console.WriteLine("lang English|French | card good|declined");
                 }
             }) { IsBackground = true }.Start();
-            using (FileStream port = new FileStream(args[0], FileMode.Open, FileAccess.ReadWrite))
+            // Unbuffered and apart: a shared buffered stream would write what it read back to the port.
+            using (FileStream input = new FileStream(args[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
+            using (FileStream output = new FileStream(args[0], FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
             {
                 Console.WriteLine("Pinpad on {0}", args[0]);
-                pinpad.Run(new StreamReader(port), new StreamWriter(port));
+                pinpad.Run(new StreamReader(input), new StreamWriter(output));
             }
             return 0;
         }

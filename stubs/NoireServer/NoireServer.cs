@@ -133,8 +133,8 @@ namespace NoireStub
                     return string.Format("<Response Type=\"Query\" TranID=\"{0}\"><TerminalID>{1}</TerminalID><ResponseCode>000</ResponseCode>"
                         + "<Date>{2:yyyyMMdd}</Date><Time>{2:HHmmss}</Time><AppStatusCode>{3:X}</AppStatusCode><DeviceSerialNo>NS-0001</DeviceSerialNo>"
                         + "<SoftwareVersion>1.0</SoftwareVersion><MerchantName>STAND-IN</MerchantName></Response>"
-                        + "<DeviceInfo>Terminal {1} asked as {4}; TDMS {5}; {6} payments since day close</DeviceInfo>",
-                        q["tranID"], TerminalId, DateTime.Now, appStatus(), q["terminalId"], TdmsAddress ?? "(none)", _dayCount);
+                        + "<DeviceInfo>Terminal {7} asked as {4}; TDMS {5}; {6} payments since day close</DeviceInfo>",
+                        q["tranID"], TerminalId, DateTime.Now, appStatus(), q["terminalId"], TdmsAddress ?? "(none)", _dayCount, TerminalId ?? "(not initialised)");
                 if (path == "/cgi-bin/initialize")
                 {
                     int port;

@@ -1,6 +1,7 @@
 // STAND-IN for the Moneris Nst pinpad SDK (Nst.Terminal), a vendor library for a serial pinpad that can't be had
 // here. Only the members the Moneris driver calls. Each request is written as one line to the pinpad on SpedCommPort
-// ("PURCHASE <orderId> <amount>", ...), and the receipt handed to the callback is built from what was asked.
+// ("PURCHASE <orderId> <transactionNo> <amount>", ...); the pinpad answers with one line of receipt fields
+// ("Name=Value|..."), and the receipt handed to the callback is built from what was asked and that answer.
 using System;
 using System.IO.Ports;
 using System.Threading;
@@ -18,6 +19,7 @@ namespace Nst
         private readonly Language _language;
         private readonly ReadyCallback _onReady;
         private readonly object _lock = new object();
+        private readonly SynchronizationContext _context;
         private SerialPort _port;
 
         public event EventHandler SpedPowerUpEvent;
@@ -33,6 +35,7 @@ namespace Nst
         {
             _language = language;
             _onReady = onReady;
+            _context = SynchronizationContext.Current ?? new SynchronizationContext();
         }
 
         /// <summary>Opens the pinpad port, announces the store and reports the pad ready.</summary>
@@ -44,7 +47,7 @@ namespace Nst
                 SpedPowerUpEvent?.Invoke(this, EventArgs.Empty);
                 _port = new SerialPort(SpedCommPort, 9600);
                 if (CommandTimeout > 0)
-                    _port.WriteTimeout = CommandTimeout * 1000;
+                    _port.WriteTimeout = _port.ReadTimeout = CommandTimeout * 1000;
                 try
                 {
                     _port.Open();
@@ -54,7 +57,16 @@ namespace Nst
                     _port = null;
                     throw new TerminalException(TerminalException.ErrorCodes.CommFailure, ex.Message);
                 }
-                _port.WriteLine("INIT " + StoreId + " " + Host);
+                try
+                {
+                    _port.WriteLine("INIT " + StoreId + " " + Host);
+                    _port.ReadLine();
+                }
+                catch (Exception ex)
+                {
+                    Close();
+                    throw new TerminalException(TerminalException.ErrorCodes.CommFailure, ex.Message);
+                }
             }
             _onReady?.Invoke();
         }
@@ -100,8 +112,9 @@ namespace Nst
         }
 
         /// <summary>
-        /// Sends the request line on a worker thread, like the SDK, and answers through the callback: an
-        /// approved receipt when the pad took the line, a CommFailure receipt when it could not be reached.
+        /// Sends the request line on a worker thread, like the SDK, and answers through the callback: the
+        /// receipt with the pad's answer, or a CommFailure receipt when the pad could not be reached or did not answer.
+        /// The callback runs on the thread that created the terminal (the UI thread, which the tray's windows need).
         /// </summary>
         private void Run(TransCode code, string transType, string orderId, string transactionNo, string amount, ReceiptCallback cb)
         {
@@ -128,20 +141,21 @@ namespace Nst
                         if (_port == null)
                             throw new InvalidOperationException("pinpad not initialized");
                         _port.WriteLine((code.ToString().ToUpperInvariant() + " " + orderId + " " + transactionNo + " " + amount).TrimEnd());
+                        foreach (string field in _port.ReadLine().Trim().Split('|'))
+                        {
+                            string[] pair = field.Split(new[] { '=' }, 2);
+                            var property = typeof(TerminalReceipt).GetProperty(pair[0]);
+                            if (property != null && pair.Length == 2)
+                                property.SetValue(receipt, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, pair[1]) : pair[1]);
+                        }
                     }
-                    receipt.Completed = "true";
-                    receipt.ResponseCode = "001";
-                    receipt.IsoCode = "00";
-                    receipt.Message = "APPROVED";
-                    receipt.AuthCode = transactionNo.Length > 0 ? "A" + transactionNo : "";
-                    receipt.RefNum = transactionNo;
                 }
                 catch (Exception ex)
                 {
                     receipt.ErrorCode = TerminalException.ErrorCodes.CommFailure;
                     receipt.ErrorMessage = ex.Message;
                 }
-                cb(receipt);
+                _context.Post(delegate { cb(receipt); }, null);
             });
         }
     }

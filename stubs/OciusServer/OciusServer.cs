@@ -175,8 +175,13 @@ namespace OciusStub
                 }
                 new Thread(() => readLoop(c, status)) { IsBackground = true, Name = "Ocius stand-in connection" }.Start();
                 if (status)
-                    c.Write(string.Format("{0},{1},{2},{3},", TerminalId, Interlocked.Increment(ref _statusSequence),
-                        LoggedInUser == null ? LoginRequired : Ready, LoggedInUser == null ? "Login Required" : "Ready"));
+                {
+                    string line = string.Format("{0},{1},{2},{3},", TerminalId, Interlocked.Increment(ref _statusSequence),
+                        LoggedInUser == null ? LoginRequired : Ready, LoggedInUser == null ? "Login Required" : "Ready");
+                    c.Write(line);
+                    lock (_lock) StatusSent.Add(line);
+                    StatusLineSent?.Invoke(line);
+                }
             }
         }
 

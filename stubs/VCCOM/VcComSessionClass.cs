@@ -94,6 +94,8 @@ namespace VCCOMLib
                         VcComReceive?.Invoke(fromName, fromId, message);
                     }
                     catch (IOException) { }
+                    // as with COM: a sink's exception goes back to the server that raised the event
+                    catch (Exception) { }
                 }
             }
         }

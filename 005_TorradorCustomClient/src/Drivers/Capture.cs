@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -64,6 +66,24 @@ namespace Torrador.CustomClient.Drivers
             IntPtr picture = m_ipBuffer;
             m_ipBuffer = IntPtr.Zero;
             return picture;
+        }
+
+        /// <summary>
+        /// Copies a buffer from Click into a new 24-bit bitmap, row by row. (A Bitmap wrapped
+        /// straight round the buffer is read as 32-bit pixels by Mono's libgdiplus.)
+        /// </summary>
+        public static Bitmap ToBitmap(IntPtr buffer, int width, int height, int stride)
+        {
+            Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+            BitmapData data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            byte[] row = new byte[width * 3];
+            for (int y = 0; y < height; y++)
+            {
+                Marshal.Copy(buffer + y * stride, row, 0, row.Length);
+                Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, row.Length);
+            }
+            bitmap.UnlockBits(data);
+            return bitmap;
         }
 
         public void Dispose()

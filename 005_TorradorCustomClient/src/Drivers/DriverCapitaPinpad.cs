@@ -27,6 +27,7 @@ namespace Torrador.CustomClient.Drivers
         private SmartGatewayService _service;
         private SmartGatewayService _statusService;
         private Timer _statusTimer;
+        private SynchronizationContext _context;
         private PendingRequest _pending;
         private int _lastStatus;
         private ReceiptPrinter _printer;
@@ -53,6 +54,7 @@ namespace Torrador.CustomClient.Drivers
             _statusService.Timeout = STATUS_POLL_MS * 5;
             _statusService.StatusCheckCompleted += new StatusCheckCompletedEventHandler(_statusService_StatusCheckCompleted);
             _statusTimer = new Timer(_statusTimer_Tick, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            _context = SynchronizationContext.Current ?? new SynchronizationContext();
             _printer = this.DeviceCollection == null ? null : this.DeviceCollection.GetDeviceById(this.ParentDeviceId) as ReceiptPrinter;
         }
 
@@ -227,8 +229,10 @@ namespace Torrador.CustomClient.Drivers
 
         private void _statusTimer_Tick(object state)
         {
+            // Started from the thread that initialised the driver, so the answer (and the progress
+            // event it raises) comes back on that thread, like the payment's own answer.
             if (_pending != null)
-                _statusService.StatusCheckAsync(this.SmartClientAddress, this.SmartClientPort, null);
+                _context.Post(delegate { _statusService.StatusCheckAsync(this.SmartClientAddress, this.SmartClientPort, null); }, null);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Threading;
 using Torrador.CustomClient.Drivers.GlobalPayments;
@@ -8,9 +9,9 @@ namespace Torrador.CustomClient.Drivers
 {
     /// <summary>
     /// Global Payments pinpad reached through the XLink gateway at GatewayUrl. The login options
-    /// from the back office carry the debit and credit credentials; each request runs on its own
-    /// thread (the gateway answers only once the card has been dealt with) and receipts are
-    /// printed on the parent receipt printer.
+    /// from the back office carry the debit and credit credentials; each request runs on a
+    /// BackgroundWorker (the gateway answers only once the card has been dealt with) and receipts
+    /// are printed on the parent receipt printer.
     /// </summary>
     public class DriverGlobalPaymentsPinpad : GlobalPaymentsPinpad, IDriver, ISupportsNotifyMessage
     {
@@ -102,13 +103,10 @@ namespace Torrador.CustomClient.Drivers
             string transactionType = (debit ? "DEBIT" : "CREDIT") + (refund ? "RETURN" : "SALE");
             decimal operationalAmount = Math.Abs(amount);
             GlobalPaymentsLoginInfo login = _loginInfo;
-            Run(delegate
-            {
-                GlobalPaymentsServiceClientRes res = _client.CollectPayment(merchantReference, operationalAmount.ToString("0.00", CultureInfo.InvariantCulture), transactionType,
+            Run(() => _client.CollectPayment(merchantReference, operationalAmount.ToString("0.00", CultureInfo.InvariantCulture), transactionType,
                     debit ? login.DebitWebId : login.CreditWebId, debit ? login.DebitWebTerminalId : login.CreditWebTerminalId, debit ? login.DebitWebAuthKey : login.CreditWebAuthKey,
-                    login.RecieptStoreName, login.RecieptAddress, login.RecieptPhone);
-                HandlePaymentResponse(res, merchantReference, amount, transactionType);
-            });
+                    login.RecieptStoreName, login.RecieptAddress, login.RecieptPhone),
+                res => HandlePaymentResponse(res, merchantReference, amount, transactionType));
         }
 
         /// <summary>
@@ -121,9 +119,8 @@ namespace Torrador.CustomClient.Drivers
                 return;
 
             GlobalPaymentsLoginInfo login = _loginInfo;
-            Run(delegate
+            Run(() => _client.RequestToken(login.CreditWebId, login.CreditWebTerminalId, login.CreditWebAuthKey), delegate (GlobalPaymentsServiceClientRes res)
             {
-                GlobalPaymentsServiceClientRes res = _client.RequestToken(login.CreditWebId, login.CreditWebTerminalId, login.CreditWebAuthKey);
                 string cvm = res.CardholderVerification ?? "";
                 if (IsApproved(res) && Utility.ContainsData(res.Alias))
                 {
@@ -190,30 +187,31 @@ namespace Torrador.CustomClient.Drivers
         }
 
         /// <summary>
-        /// Runs one gateway request on a background thread; a failure of the call is reported as
-        /// a payment error.
+        /// Runs one gateway request on a BackgroundWorker and handles its answer back on the thread
+        /// that made the request (the UI thread, which the tray's windows need); a failure of the call
+        /// is reported as a payment error.
         /// </summary>
-        private void Run(ThreadStart request)
+        private void Run(Func<GlobalPaymentsServiceClientRes> request, Action<GlobalPaymentsServiceClientRes> handle)
         {
             Interlocked.Exchange(ref _busy, 1);
-            Thread thread = new Thread(delegate ()
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += delegate (object sender, DoWorkEventArgs e) { e.Result = request(); };
+            worker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
             {
+                Interlocked.Exchange(ref _busy, 0);
                 try
                 {
-                    request();
+                    if (e.Error != null)
+                        throw e.Error;
+                    handle((GlobalPaymentsServiceClientRes)e.Result);
                 }
                 catch (Exception ex)
                 {
                     AddLog(ex.Message + ex.StackTrace);
                     RaisePaymentErrorEvent("Error communicating with the Global Payments gateway: " + ex.Message);
                 }
-                finally
-                {
-                    Interlocked.Exchange(ref _busy, 0);
-                }
-            });
-            thread.IsBackground = true;
-            thread.Start();
+            };
+            worker.RunWorkerAsync();
         }
 
         private void HandlePaymentResponse(GlobalPaymentsServiceClientRes res, string merchantReference, decimal amount, string transactionType)

@@ -22,6 +22,7 @@ namespace Torrador.CustomClient.Drivers
         private readonly object _lock = new object();
         private Request _request = Request.None;
         private decimal _amount;
+        private SynchronizationContext _context;
 
         public override event PaymentProcessedHandler OnPaymentProcessed;
         public override event PaymentRefusedHandler OnPaymentRefused;
@@ -42,9 +43,12 @@ namespace Torrador.CustomClient.Drivers
             }
             IPEndPoint endPoint = new IPEndPoint(address, this.IpPort);
             _communicator = new OciusPaywareCommunicator(endPoint, endPoint, this.Logfile);
-            _communicator.OnTxnMessageRecieved += new OciusPaywareTxnMessageRecievedHandler(_communicator_OnTxnMessageRecieved);
-            _communicator.OnTxnSocketError += new OciusPaywareTxnSocketErrorHandler(_communicator_OnTxnSocketError);
-            _timeoutTimer = new Timer(_timeoutTimer_Elapsed, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            // Answers come on socket and timer threads; they are handled on the thread that
+            // started the driver, which owns the program's link and tray icon.
+            _context = SynchronizationContext.Current;
+            _communicator.OnTxnMessageRecieved += (s, e) => OnDriverThread(() => _communicator_OnTxnMessageRecieved(s, e));
+            _communicator.OnTxnSocketError += (s, e) => OnDriverThread(() => _communicator_OnTxnSocketError(s, e));
+            _timeoutTimer = new Timer(state => OnDriverThread(() => _timeoutTimer_Elapsed(state)), null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         public void DeviceTerminate()
@@ -181,7 +185,10 @@ namespace Torrador.CustomClient.Drivers
                     string reason = r != null && Utility.ContainsData(r.CustomerVerificationMethod) ? r.CustomerVerificationMethod.Trim() : e.StatusDescription;
                     if (r == null)
                         r = new TRecordResponse();
-                    if (Finish() == Request.Token)
+                    Request refused = Finish();
+                    if (refused == Request.Login || refused == Request.Logout)
+                        DisplayMessageToUser(reason);
+                    else if (refused == Request.Token)
                     {
                         if (OnTokenRefused != null)
                             OnTokenRefused(this, new TokenRefusedEventArgs(this, result, r.PAN, r.ExpiryDate, r.IssueNo, r.StartDate, TranDate(r), r.MerchantNumber, r.TerminalID, r.SchemeName, ToDecimal(r.FloorLimit, 0), r.EFTSeqNumber, r.AuthCode, r.CustomerVerificationMethod, r.CaptureMethod, reason));
@@ -278,6 +285,14 @@ namespace Torrador.CustomClient.Drivers
                 _timeoutTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             }
             return request;
+        }
+
+        private void OnDriverThread(Action handler)
+        {
+            if (_context == null)
+                handler();
+            else
+                _context.Post(_ => handler(), null);
         }
 
         private static DateTime TranDate(TRecordResponse r)

@@ -72,7 +72,7 @@ namespace Torrador.CustomClient.Drivers
         /// </summary>
         public void DeviceTerminate()
         {
-            if (this._port.IsOpen)
+            if (this._port != null && this._port.IsOpen)
                 this._port.Close();
         }
         /// <summary>

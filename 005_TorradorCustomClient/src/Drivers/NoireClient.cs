@@ -315,7 +315,7 @@ namespace Torrador.CustomClient.Drivers {
         public static decimal ConvertToAmount(string value)
         {
             if (!string.IsNullOrEmpty(value))
-                return Convert.ToDecimal(value);
+                return Convert.ToDecimal(value) / 100;
             return decimal.Zero;
         }
 

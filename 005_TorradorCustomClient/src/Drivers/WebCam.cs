@@ -42,7 +42,7 @@ namespace Torrador.CustomClient.Drivers
             m_ip = _cam.Click();
             // The bitmap reads pixels straight from m_ip without copying, so the buffer stays
             // allocated until the next Snap or Disconnect frees it.
-            Bitmap b = new Bitmap(_cam.Width, _cam.Height, _cam.Stride, PixelFormat.Format24bppRgb, m_ip);
+            Bitmap b = Capture.ToBitmap(m_ip, _cam.Width, _cam.Height, _cam.Stride);
             // The frame arrives upside down, and this flip turns it upright.
             b.RotateFlip(RotateFlipType.Rotate180FlipX);
             return b;

@@ -78,7 +78,7 @@ namespace Torrador.CustomClient.Drivers
       m_ip = _cam.Click();
       // This Bitmap uses the memory at m_ip directly, so OnPictureTaken handlers must finish with
       // it before Close frees that memory.
-      Bitmap b = new Bitmap(_cam.Width, _cam.Height, _cam.Stride, PixelFormat.Format24bppRgb, m_ip);
+      Bitmap b = Drivers.Capture.ToBitmap(m_ip, _cam.Width, _cam.Height, _cam.Stride);
       // A 180-degree rotation plus a flip on X amounts to a vertical flip.
       b.RotateFlip(RotateFlipType.Rotate180FlipX);
       pictureBox1.Image = b;

@@ -49,6 +49,14 @@ namespace Torrador.CustomClient.UI
             UpdateButtons();
         }
 
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            // Details are read afresh each time the window is shown: a device knows them once started.
+            if (Visible && _devices != null)
+                LoadDevices(_devices);
+            base.OnVisibleChanged(e);
+        }
+
         private Device SelectedDevice
         {
             get { return lvwDevices.SelectedItems.Count > 0 ? (Device)lvwDevices.SelectedItems[0].Tag : null; }
@@ -88,6 +96,9 @@ namespace Torrador.CustomClient.UI
             {
                 frm.Configure(_devices);
                 frm.ShowDialog();
+                // A save exits the application from inside the dialog; under Mono that ends only the dialog's loop.
+                if (frm.IsDisposed)
+                    Application.Exit();
             }
         }
 

@@ -525,7 +525,9 @@ namespace Torrador.CustomClient.UI
         private void updateListbox()
         {
             // Makes the list box re-read every item after an id change.
+            int index = listBox1.SelectedIndex;
             _availableDevices.ResetBindings();
+            listBox1.SelectedIndex = index; // Mono's list box drops its selection on a reset, and Save then does nothing
         }
 
         protected override void Dispose(bool disposing)

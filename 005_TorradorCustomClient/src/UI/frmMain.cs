@@ -81,6 +81,9 @@ namespace Torrador.CustomClient.UI
             this.Visible = false;
             this.Hide();
 
+            // The handle lets balloons raised on device threads be passed to this thread.
+            this.CreateHandle();
+
             // Only devices that implement ISupportsNotifyMessage can raise balloons. Other devices
             // are skipped.
             foreach (Device d in m_CustomClientProgram.Devices)
@@ -102,6 +105,13 @@ namespace Torrador.CustomClient.UI
         /// </summary>
         void notifyMessage_OnNotifyMessage(object sender, NotifyUserMessageEventArgs e)
         {
+            // Devices raise this on their own threads too; Mono shows a balloon only when it is
+            // made on the UI thread, so the call is passed there first.
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new NotifyUserMessageHandler(notifyMessage_OnNotifyMessage), sender, e);
+                return;
+            }
             this.notifyIcon1.BalloonTipTitle = e.Title;
             this.notifyIcon1.BalloonTipText = e.Message;
             this.notifyIcon1.BalloonTipIcon = ToolTipIcon.Info;

@@ -80,6 +80,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 
 		public void Dispose()
 		{
+			WriteData(); // what is still queued (TERMINATELINK at exit) is written: the timer no longer runs
 			m_ConnectionTestTimer.Stop();
 			m_ConnectionTestTimer.Dispose();
 			

@@ -3,13 +3,15 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
 {
     /// <summary>
     /// The service the pinpad connects to over the local network: a TCP listener on IpPort that takes one
     /// pinpad at a time. Every message either way is framed as a 2-byte big-endian length followed by that
-    /// many bytes of UTF-8 text. Events are raised on socket threads. Every message is logged to the log file.
+    /// many bytes of UTF-8 text. Events are raised on the thread that started the host (the UI thread, which the
+    /// tray's windows need), not on the socket threads. Every message is logged to the log file.
     /// </summary>
     public class GlobalPaymentsUKServiceHost
     {
@@ -21,6 +23,7 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
         private TcpListener _listener;
         private Socket _client;
         private string _clientAddress;
+        private SynchronizationContext _context;
 
         public event HostListeningHandler HostListening;
         public event HostErrorHandler HostError;
@@ -39,6 +42,7 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
         /// </summary>
         public void Start()
         {
+            _context = SynchronizationContext.Current ?? new SynchronizationContext();
             _listener = new TcpListener(IPAddress.Any, _ipPort);
             _listener.Start();
             StartListening();
@@ -51,7 +55,7 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
         {
             _listener.BeginAcceptSocket(OnAccept, _listener);
             AddLog("Listening on port " + _ipPort);
-            HostListening?.Invoke(this, new HostInfoEventArgs());
+            Raise(() => HostListening?.Invoke(this, new HostInfoEventArgs()));
         }
 
         public void Close()
@@ -114,7 +118,8 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
             _clientAddress = socket.RemoteEndPoint.ToString();
             _client = socket;
             AddLog("Client connected " + _clientAddress);
-            ClientConnected?.Invoke(this, new ClientConnectionEventArgs(_clientAddress));
+            string address = _clientAddress;
+            Raise(() => ClientConnected?.Invoke(this, new ClientConnectionEventArgs(address)));
             var packet = new GlobalPaymentsUKPacket();
             packet.thisSocket = socket;
             Receive(packet);
@@ -168,14 +173,18 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
                 packet.FirstBlockRecieved = false;
                 packet.MessageLength = 0;
                 AddLog("<< " + packet.szData);
-                try
+                string message = packet.szData;
+                Raise(delegate
                 {
-                    MessageRecieved?.Invoke(this, new RawMessageEventArgs(packet.szData));
-                }
-                catch (Exception ex)
-                {
-                    RaiseHostError(ex);
-                }
+                    try
+                    {
+                        MessageRecieved?.Invoke(this, new RawMessageEventArgs(message));
+                    }
+                    catch (Exception ex)
+                    {
+                        RaiseHostError(ex);
+                    }
+                });
             }
             Receive(packet);
         }
@@ -190,13 +199,19 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
                 return;
             _client = null;
             AddLog("Client disconnected " + _clientAddress);
-            ClientDisconnected?.Invoke(this, new ClientConnectionEventArgs(_clientAddress));
+            string address = _clientAddress;
+            Raise(() => ClientDisconnected?.Invoke(this, new ClientConnectionEventArgs(address)));
         }
 
         private void RaiseHostError(Exception ex)
         {
             AddLog("Error " + ex.Message);
-            HostError?.Invoke(this, new HostErrorEventArgs(ex));
+            Raise(() => HostError?.Invoke(this, new HostErrorEventArgs(ex)));
+        }
+
+        private void Raise(Action raise)
+        {
+            _context.Post(delegate { raise(); }, null);
         }
 
         private void AddLog(string message)
