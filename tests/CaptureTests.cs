@@ -28,6 +28,7 @@ namespace Tests
     {
         private readonly List<Message> _sent = new List<Message>();
         private readonly string _dir = Pump.TempDir();
+        private readonly List<Timer> _timers = new List<Timer>();
         private CustomClientProgram _program;
         private Control _invoker;
 
@@ -183,7 +184,7 @@ namespace Tests
             Receive(6, "REQUESTSMARTCARD");
             Receive(6, "REQUESTBARCODE");
             Assert.Equal(new[] { "SMARTCARDERROR", "BARCODEERROR" }, _sent.Select(m => m.Subject));
-            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Visible);
+            Assert.Empty(Application.OpenForms.OfType<Torrador.CustomClient.UI.frmProgress>());   // the progress window is closed again
 
             Func<string, object> read = field => typeof(DriverFujitsuSmartcard).GetMethod(field == "EMAIL" ? "GetField" : "GetFieldDate", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(devices[0], new object[] { field, typeof(Card), new Card() });
@@ -276,13 +277,15 @@ namespace Tests
 
         /// <summary>
         /// Acts on each form (named by its type) in turn once it shows, from a timer that the modal loops run; the
-        /// act is posted so the timer is free for the next step. After 20 s every form is closed so no test hangs.
+        /// act is posted so the timer is free for the next step. The timer watches on till the test ends: after
+        /// 20 s every form is closed, so no test hangs in a modal loop.
         /// </summary>
-        private static void Steps(params Tuple<string, Action<Form>>[] steps)
+        private void Steps(params Tuple<string, Action<Form>>[] steps)
         {
             Queue<Tuple<string, Action<Form>>> queue = new Queue<Tuple<string, Action<Form>>>(steps);
             DateTime deadline = DateTime.Now.AddSeconds(20);
             Timer timer = new Timer { Interval = 100 };
+            _timers.Add(timer);
             timer.Tick += (s, e) =>
             {
                 if (DateTime.Now > deadline)
@@ -292,12 +295,10 @@ namespace Tests
                         open.Close();
                     return;
                 }
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == queue.Peek().Item1);
+                Form form = queue.Count == 0 ? null : Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == queue.Peek().Item1);
                 if (form == null)
                     return;
                 Action<Form> act = queue.Dequeue().Item2;
-                if (queue.Count == 0)
-                    timer.Dispose();
                 form.BeginInvoke((MethodInvoker)(() => act(form)));
             };
             timer.Start();
@@ -318,12 +319,17 @@ namespace Tests
         {
             const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
             FileDialog owner = (FileDialog)dialog.GetType().GetField("owner", Private).GetValue(dialog);
+            // Mono's file view makes image thumbnails on a thread that crashes the process once the dialog is gone
+            object view = typeof(FileDialog).GetField("mwfFileView", Private).GetValue(owner);
+            Action stopThumbnails = () => view.GetType().GetMethod("StopThumbnailCreation", Private).Invoke(view, null);
+            stopThumbnails();
             if (file == null)
             {
                 dialog.Close();
                 return;
             }
             typeof(FileDialog).GetMethod("SetFileAndDirectory", Private).Invoke(owner, new object[] { file });
+            stopThumbnails();
             ((Button)typeof(FileDialog).GetField("openSaveButton", Private).GetValue(owner)).PerformClick();
         }
 
@@ -370,6 +376,7 @@ namespace Tests
 
         public void Dispose()
         {
+            _timers.ForEach(t => t.Dispose());
             (_program?.Communicator as IDisposable)?.Dispose();
             _invoker?.Dispose();
             Directory.Delete(_dir, true);

@@ -40,8 +40,8 @@ namespace Torrador.CustomClient.Drivers
                 Marshal.FreeCoTaskMem(m_ip); m_ip = IntPtr.Zero;
             }
             m_ip = _cam.Click();
-            // The bitmap reads pixels straight from m_ip without copying, so the buffer stays
-            // allocated until the next Snap or Disconnect frees it.
+            // The bitmap is a copy of the frame at m_ip; the buffer stays allocated until the next
+            // Snap or Disconnect frees it.
             Bitmap b = Capture.ToBitmap(m_ip, _cam.Width, _cam.Height, _cam.Stride);
             // The frame arrives upside down, and this flip turns it upright.
             b.RotateFlip(RotateFlipType.Rotate180FlipX);

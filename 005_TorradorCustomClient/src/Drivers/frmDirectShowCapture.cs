@@ -76,8 +76,7 @@ namespace Torrador.CustomClient.Drivers
         m_ip = IntPtr.Zero;
       }
       m_ip = _cam.Click();
-      // This Bitmap uses the memory at m_ip directly, so OnPictureTaken handlers must finish with
-      // it before Close frees that memory.
+      // This Bitmap is a copy of the frame at m_ip, which Close frees.
       Bitmap b = Drivers.Capture.ToBitmap(m_ip, _cam.Width, _cam.Height, _cam.Stride);
       // A 180-degree rotation plus a flip on X amounts to a vertical flip.
       b.RotateFlip(RotateFlipType.Rotate180FlipX);

@@ -42,7 +42,10 @@ namespace Torrador.CustomClient.UI
                 imgDevices.Images.Add(ResourceHelper.GetDeviceIcon(device));
                 ListViewItem item = new ListViewItem(device.DeviceId.ToString(), imgDevices.Images.Count - 1);
                 item.SubItems.Add(device.ToFriendlyName());
-                item.SubItems.Add(device.GetDeviceDetails());
+                string details;
+                try { details = device.GetDeviceDetails(); }
+                catch (Exception ex) { details = ex.Message; } // a device that failed to start may have none
+                item.SubItems.Add(details);
                 item.Tag = device;
                 lvwDevices.Items.Add(item);
             }
