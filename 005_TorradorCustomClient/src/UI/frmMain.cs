@@ -107,6 +107,8 @@ namespace Torrador.CustomClient.UI
         {
             // Devices raise this on their own threads too; Mono shows a balloon only when it is
             // made on the UI thread, so the call is passed there first.
+            if (this.IsDisposed)
+                return; // a device reporting while the program closes
             if (this.InvokeRequired)
             {
                 this.BeginInvoke(new NotifyUserMessageHandler(notifyMessage_OnNotifyMessage), sender, e);
