@@ -146,16 +146,9 @@ namespace Torrador.CustomClient.Drivers
 
         private void AddLog(string message)
         {
-            if (string.IsNullOrEmpty(this.Logfile))
-            {
-                return;
-            }
             try
             {
-                using (StreamWriter writer = File.AppendText(this.Logfile))
-                {
-                    writer.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " >> " + message);
-                }
+                Utility.AddToLogFile(this.Logfile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " >> " + message);
             }
             catch
             {

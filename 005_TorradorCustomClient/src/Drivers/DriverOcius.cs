@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Net;
 using System.Threading;
 using Torrador.Win.DeviceHandling.Devices;
@@ -335,16 +334,9 @@ namespace Torrador.CustomClient.Drivers
 
         public void AddLog(string message)
         {
-            if (string.IsNullOrEmpty(this.Logfile))
-            {
-                return;
-            }
             try
             {
-                using (StreamWriter writer = File.AppendText(this.Logfile))
-                {
-                    writer.WriteLine(DateTime.Now.ToString() + " >> " + message);
-                }
+                Utility.AddToLogFile(this.Logfile, DateTime.Now.ToString() + " >> " + message);
             }
             catch
             {
