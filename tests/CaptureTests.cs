@@ -48,7 +48,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("DIRECTSHOW_STANDIN_IMAGE", image);
             try
             {
-                Start("<Camera Id='1' Driver='DirectShow'><ResolutionWidth>320</ResolutionWidth><ResolutionHeight>240</ResolutionHeight></Camera>");
+                Start("<Camera Id='1' Driver='DirectShow'><ResolutionWidth>322</ResolutionWidth><ResolutionHeight>240</ResolutionHeight></Camera>");
                 Steps(Step("frmDirectShowCapture", f => Click(f, "cmdTakePicture")));
                 Receive(1, "REQUESTPHOTO", "WIDTH", "200", "HEIGHT", "150");
             }

@@ -61,7 +61,10 @@ namespace Tests
 
             var big = new Message(1, "PRINTRECEIPT");
             big.MessageParameters.Add(new MessageParameter("TEXT", new string('x', 500)));
+            var sent = new List<Message>();
+            program.OnMessageSent += m => sent.Add(m);
             program.SendMessage(big);
+            Assert.Contains(big, sent);
             Assert.True(Pump.Until(() => atBackOffice.Any(m => m.Subject == "PRINTRECEIPT")));
             Assert.Equal(500, atBackOffice.First(m => m.Subject == "PRINTRECEIPT").MessageParameters["TEXT"].Value.Length);
         }

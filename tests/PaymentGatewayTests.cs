@@ -74,6 +74,8 @@ namespace Tests
             Assert.Contains("<ResponseCode>027</ResponseCode>", Value(Wait("SAVEPAYMENTDATA"), "PAYMENTDATA"));
             Assert.True(Pump.Until(() => _printer.Count == 2));
             Assert.Contains("Approved - THANK YOU", _printer.Printed[1]);
+            Assert.All(_printer.Printed, p => Assert.Contains("$12.27", p));
+            Assert.Contains(_printer.Printed, p => p.Contains("Customers with visual impairments"));
 
             Pay(2, "C2", "5.99", false);
             Assert.Equal("Payment has timed out. Try again!", Value(Wait("PAYMENTCANCELLED"), "ERRORMSG"));

@@ -98,10 +98,10 @@ namespace Tests
         {
             Pty pty = Own(new Pty());
             Start("<GateController Id='3' Driver='Nortech'><PortName>" + pty.Port + "</PortName></GateController>");
-            foreach (string data in new[] { "*", "R3:12", "34\r", "X1:55\r", "Ra:55\r", "R123\r" })
+            foreach (string data in new[] { "*", "R3:12", "34\r", "R1:111\rR2:2", "22\r", "X1:55\r", "Ra:55\r", "R123\r" })
                 DataReceived(pty, data);
 
-            Assert.Equal(new[] { "BARCODE 1234 3 False", "BARCODEERROR Nortech message does not start with 'R' (message=X1:55)",
+            Assert.Equal(new[] { "BARCODE 1234 3 False", "BARCODE 111 1 False", "BARCODE 222 2 False", "BARCODEERROR Nortech message does not start with 'R' (message=X1:55)",
                 "BARCODEERROR Nortech message gate number not numeric (message=Ra:55)", "BARCODEERROR Nortech message does not include colon (message=R123)" },
                 _sent.Select(Text));
         }

@@ -180,7 +180,8 @@ namespace Torrador.CustomClient.Drivers
             VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(media.formatPtr, typeof(VideoInfoHeader));
             m_videoWidth = videoInfoHeader.BmiHeader.Width;
             m_videoHeight = videoInfoHeader.BmiHeader.Height;
-            m_stride = m_videoWidth * (videoInfoHeader.BmiHeader.BitCount / 8);
+            // DIB rows are padded to a multiple of 4 bytes.
+            m_stride = (m_videoWidth * videoInfoHeader.BmiHeader.BitCount + 31) / 32 * 4;
             DsUtils.FreeAMMediaType(media);
         }
 

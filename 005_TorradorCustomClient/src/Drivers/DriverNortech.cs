@@ -175,9 +175,7 @@ namespace Torrador.CustomClient.Drivers
             if (!buffer.EndsWith(TerminatingCharacter))
             {
                 _buffer = buffer.Substring(buffer.IndexOf(TerminatingCharacter) + 1);
-                // The "- 1" also drops the character just before the terminator, so with a
-                // terminator at index 10 only characters 0 to 8 are kept.
-                buffer = buffer.Substring(0, buffer.IndexOf(TerminatingCharacter) - 1);
+                buffer = buffer.Substring(0, buffer.IndexOf(TerminatingCharacter));
             }
 
             // Strip special char

@@ -196,7 +196,7 @@ namespace Torrador.CustomClient.Drivers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to $#.##.
+        ///   Looks up a localized string similar to ${0}.
         /// </summary>
         internal static string CurrencySymbolFormat {
             get {
@@ -313,7 +313,7 @@ namespace Torrador.CustomClient.Drivers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ce terminal applique une norme d&apos;accessibilité pour les marchands gérant les piles. Pour plus d&apos;information, visitez moneris.com.
+        ///   Looks up a localized string similar to This terminal meets an accessibility standard for merchants. For more information, visit moneris.com.
         /// </summary>
         internal static string RetentionMessageLine1 {
             get {
@@ -322,7 +322,7 @@ namespace Torrador.CustomClient.Drivers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Les clients avec déficience visuelle peuvent traiter une transaction sans assistance. Pour plus d&apos;information, visitez moneris.com.
+        ///   Looks up a localized string similar to Customers with visual impairments can complete a transaction without assistance. For more information, visit moneris.com.
         /// </summary>
         internal static string RetentionMessageLine2 {
             get {

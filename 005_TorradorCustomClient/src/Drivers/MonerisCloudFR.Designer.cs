@@ -195,7 +195,7 @@ namespace Torrador.CustomClient.Drivers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to # .##.
+        ///   Looks up a localized string similar to {0} $.
         /// </summary>
         internal static string CurrencySymbolFormat {
             get {

@@ -137,6 +137,8 @@ namespace Torrador.Win.DeviceHandling.Comms
                     //Finally the end message
                     MessageSlice endMsgSlice = new MessageSlice(msgId, MessageSlice.SliceEnd);
                     sendMessageString(MessageSlice.SlicePrefix + MessageSlice.Serialize(endMsgSlice));
+
+                    if (OnMessageSent != null) OnMessageSent(message);
                 }
             }
             catch (Exception e)
