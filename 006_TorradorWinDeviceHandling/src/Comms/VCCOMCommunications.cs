@@ -109,8 +109,6 @@ namespace Torrador.Win.DeviceHandling.Comms
                 if (SLICE_LENGTH <= 0 || messagestream.Length < SLICE_LENGTH)
                 {
                     sendMessageString(messagestream);
-
-                    if (OnMessageSent != null) OnMessageSent(message);
                 }
                 else
                 {
@@ -137,9 +135,9 @@ namespace Torrador.Win.DeviceHandling.Comms
                     //Finally the end message
                     MessageSlice endMsgSlice = new MessageSlice(msgId, MessageSlice.SliceEnd);
                     sendMessageString(MessageSlice.SlicePrefix + MessageSlice.Serialize(endMsgSlice));
-
-                    if (OnMessageSent != null) OnMessageSent(message);
                 }
+
+                if (OnMessageSent != null) OnMessageSent(message);
             }
             catch (Exception e)
             {
