@@ -1,6 +1,7 @@
 using System;
 using Torrador.Win.DeviceHandling.Plugins;
 using System.IO;
+using System.Globalization;
 using DALTATO.OciusCtrl;
 
 namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
@@ -27,9 +28,9 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
         public void CollectPayment(string merchantAccountNumber, string referenceId, decimal amount, bool refund)
         {
             AddLog(">> >> RequestPayment");
-            // The amount is sent as text. Decimal "G" keeps the value's scale and uses the current
+            // The amount is sent as text. Decimal "G" keeps the value's scale and uses the invariant
             // culture, so 12.50m is sent as "12.50".
-            _ociusCtrl.SendTxnRecord(amount.ToString("G"), referenceId, merchantAccountNumber);
+            _ociusCtrl.SendTxnRecord(amount.ToString("G", CultureInfo.InvariantCulture), referenceId, merchantAccountNumber);
         }
 
         public void Initialize(string logFile, string ip, int port, string printerName, string receiptFolder, string receiptName)

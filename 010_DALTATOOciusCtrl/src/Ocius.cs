@@ -789,9 +789,10 @@ namespace DALTATO.OciusCtrl
             {
                 // Only a decimal point is allowed, with no sign, thousands separators or
                 // surrounding spaces. For example, "12.50" passes and "1,000" or "-5" fails.
-                // Parsing and ToString both use the current culture.
-                decimal d = decimal.Parse(amount, System.Globalization.NumberStyles.AllowDecimalPoint);
-                formattedAmount = d.ToString();
+                // Parsing and ToString both use the invariant culture, because the record that
+                // carries the amount is comma-separated.
+                decimal d = decimal.Parse(amount, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
+                formattedAmount = d.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 log.Info("Value format is correct - " + d.ToString());
                 return result = true;
             }
