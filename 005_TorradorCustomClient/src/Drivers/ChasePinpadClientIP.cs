@@ -45,14 +45,20 @@ namespace Torrador.CustomClient.Drivers
 
     void _timer_Tick(object sender, EventArgs e)
     {
-      // Stopped first so each request gets exactly one read; only SendPaymentRequest starts this
-      // timer again.
+      // Stopped first so each request gets exactly one read; the timer is started again only by
+      // SendPaymentRequest or while the reply has not yet arrived.
       _timer.Stop();
 
       Byte[] buffer = new Byte[1024];
 
       try
       {
+        if (!_tcpClient.GetStream().DataAvailable)
+        {
+          _timer.Start();
+          return;
+        }
+
         int readSize = _tcpClient.GetStream().Read(buffer, 0, 1024);
 
         Byte[] response;
@@ -84,7 +90,7 @@ namespace Torrador.CustomClient.Drivers
       data = Utility.HexStringToByteArray(dataString, 0, 0);
 
       _tcpClient.GetStream().Write(data, 0, data.Length);
-      // The reply is read once, 50 ms after the request is written.
+      // The reply is polled for every 50 ms after the request is written and read once it arrives.
       _timer.Interval = 50;
       _timer.Start();
       _timerHeartBeat.Enabled = true;  
