@@ -124,9 +124,10 @@ namespace Torrador.CustomClient.Drivers
             }
             catch (Exception ex)
             {
-                // A parse error is reported in a message box and is not rethrown. Fields read
-                // before the failing attribute keep their values, and the rest stay empty.
+                // A parse error is reported in a message box and is not rethrown, and no card is
+                // printed.
                 MessageBox.Show("Error parsing card data xml. Details:" + ex.Message);
+                return;
             }
 
             // Mode 4 leaves before the template is read as text, because in that mode TemplateFile
@@ -425,7 +426,7 @@ namespace Torrador.CustomClient.Drivers
                     pdf.PageScaling = PdfPrintPageScaling.ActualSize;
                     // Landscape is set on the print document's default page settings so that the
                     // card prints in landscape orientation.
-                    pdf.PrintDocument.PrinterSettings.DefaultPageSettings.Landscape = true;
+                    pdf.PrintDocument.DefaultPageSettings.Landscape = true;
                     pdf.PrinterName = WinDriver;
                     pdf.PrintDocument.Print();
                     pdf.Close();
@@ -436,7 +437,7 @@ namespace Torrador.CustomClient.Drivers
 
         public static Stream GenerateStreamFromString(string s)
         {
-            MemoryStream stream = new MemoryStream(Convert.FromBase64String(s));
+            MemoryStream stream = new MemoryStream();
             StreamWriter writer = new StreamWriter(stream);
             writer.Write(s);
             writer.Flush();
