@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Linq;
+using System.Globalization;
 using System.Windows.Forms;
 using Torrador.Win.DeviceHandling.Devices;
 using Torrador.CustomClient.Properties;
@@ -70,9 +71,9 @@ namespace Torrador.CustomClient.Drivers
     {
       // A refund is sent with code "03", anything else with "00".
       string transactionCode = refund ? "03" : "00";
-      // The amount goes out in minor units with no decimal point: 12.50 formatted as "$12.50"
+      // The amount goes out in minor units with no decimal point: 12.50 formatted as "12.50"
       // becomes "1250".
-      string dataStr = BuildPaymentRequest(transactionCode, GetAmountFormated(amount.ToString("c")), merchantReference);
+      string dataStr = BuildPaymentRequest(transactionCode, GetAmountFormated(amount.ToString("0.00", CultureInfo.InvariantCulture)), merchantReference);
 
 
 
