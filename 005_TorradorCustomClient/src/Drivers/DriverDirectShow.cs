@@ -95,7 +95,8 @@ namespace Torrador.CustomClient.Drivers
 
     void vfwform_OnPictureCancelled(object sender)
     {
-      OnPhotoCancelled(this, new PhotoCancelledEventArgs(this));
+      if (OnPhotoCancelled != null)
+        OnPhotoCancelled(this, new PhotoCancelledEventArgs(this));
     }
 
     void vfwform_OnPictureTaken(object sender, Image picture)
@@ -108,7 +109,8 @@ namespace Torrador.CustomClient.Drivers
       gfx.DrawImage(picture, 0, 0, _width, _height);
       gfx.Dispose();
 
-      OnPhotoReceived(this, new PhotoReceivedEventArgs(this, newImage));
+      if (OnPhotoReceived != null)
+        OnPhotoReceived(this, new PhotoReceivedEventArgs(this, newImage));
     }
   }
 }
