@@ -84,8 +84,8 @@ namespace Torrador.CustomClient.Drivers
         }
 
         /// <summary>
-        /// The timer is disabled at the start of the tick and not enabled again here, so as shown
-        /// the status query runs once after start-up.
+        /// The timer is disabled at the start of the tick and enabled again when the query ends, so
+        /// status queries do not overlap.
         /// </summary>
         void _timer_Tick(object sender, EventArgs e)
         {
@@ -112,6 +112,10 @@ namespace Torrador.CustomClient.Drivers
             catch (Exception ex)
             {
                 raiseNotifyMessage(string.Format("ERROR: Unable to query Noire device. {0}", ex.Message));
+            }
+            finally
+            {
+                _timer.Enabled = true;
             }
         }
 
