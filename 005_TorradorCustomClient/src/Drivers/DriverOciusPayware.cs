@@ -286,6 +286,7 @@ namespace Torrador.CustomClient.Drivers
             if (Utility.ContainsData(errorMessage))
             {
                 DisplayMessageToUser(errorMessage);
+                return;
             }
 
             _frmOciusPaywareReports = new frmOciusPaywareReports();
