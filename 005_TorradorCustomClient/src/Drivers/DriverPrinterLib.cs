@@ -142,6 +142,7 @@ namespace Torrador.CustomClient.Drivers
             // The whole file is held in memory twice, once managed and once unmanaged.
             int nLength = Convert.ToInt32(fs.Length);
             byte[] bytes = br.ReadBytes(nLength);
+            br.Close();
             // WritePrinter takes a pointer, so the bytes are copied to unmanaged memory and freed
             // once the send returns.
             pUnmanagedBytes = Marshal.AllocCoTaskMem(nLength);
@@ -157,7 +158,7 @@ namespace Torrador.CustomClient.Drivers
         /// <param name="szPrinterName">Printer name</param>
         /// <param name="szString">Text to send</param>
         /// <param name="codePage">Code page, or 0 for the system ANSI code page</param>
-        /// <returns>Always true</returns>
+        /// <returns>True when the string was written</returns>
         public static bool SendStringToPrinter(string szPrinterName, string szString, int codePage)
         {
             IntPtr pBytes;
@@ -177,7 +178,7 @@ namespace Torrador.CustomClient.Drivers
                 // Zero uses the system ANSI code page via StringToCoTaskMemAnsi.
                 pBytes = Marshal.StringToCoTaskMemAnsi(szString);
             }
-            SendBytesToPrinter(szPrinterName, pBytes, dwCount);
+            bool success = SendBytesToPrinter(szPrinterName, pBytes, dwCount);
             // Each buffer must be freed by the allocator that created it: CoTaskMem for the ANSI
             // path, HGlobal for the encoded path.
             if (codePage == 0)
@@ -188,7 +189,7 @@ namespace Torrador.CustomClient.Drivers
             {
                 Marshal.FreeHGlobal(pBytes);
             }
-            return true;
+            return success;
         }
     }
 }
