@@ -124,11 +124,11 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
                 return "";
             }
 
-            // Requires FinalizationResponse to be set. A disconnect or send failure before any
-            // Command reply leaves it null, and this line then throws NullReferenceException.
+            // A disconnect or send failure before any Command reply leaves FinalizationResponse
+            // null, and Decline is returned then.
             if (!SuccessInitial)
             {
-                return FinalizationResponse.GetUserMessage();
+                return FinalizationResponse != null ? FinalizationResponse.GetUserMessage() : "Decline";
             }
 
             if (ReversalResponse != null)
