@@ -307,13 +307,21 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
         }
 
         /// <summary>
-        /// Runs on a worker thread. An exception from SendMessage is kept by the BackgroundWorker,
-        /// and with no RunWorkerCompleted handler attached it is not seen.
+        /// Runs on a worker thread. An exception from SendMessage is reported through ErrorMessage
+        /// and the window is closed.
         /// </summary>
         void requestReceiptWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             var receiptRequest = new GlobalPaymentsUKReceiptRequest();
-            _host.SendMessage(receiptRequest.GetString());
+            try
+            {
+                _host.SendMessage(receiptRequest.GetString());
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = "Error requesting receipt from Pinpad. If pinpad is still processing payment, please handle it manually. Details: " + ex.Message;
+                CloseMe();
+            }
         }
 
         private void btn1_Click(object sender, EventArgs e)
@@ -404,6 +412,9 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
             // matching cardholder copy.
             if (PaymentMetaData.CurrentStep == GlobalPaymentsUKPaymentStep.SignatureVerifiction)
             {
+                _timerSignatureVerifications.Enabled = false;
+                btnNo.Enabled = false;
+                btnYes.Enabled = false;
                 PaymentMetaData.SignatureVerified = false;
                 var reversal = new GlobalPaymentsUKReversalRequest(PaymentMetaData.Receipt.MetaData.TransactionNumber, _loginInfo.EPosNumber);
                 _host.SendMessage(reversal.GetString());
