@@ -68,7 +68,7 @@ namespace Torrador.CustomClient.Drivers
 
             TxnConnect(new TRecord
             {
-                TxnValue = txnAmount.ToString(),
+                TxnValue = txnAmount.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 TxnReference = txnRef,
                 AccoundID = accountId,
                 transType = refund ? TranType_Refund : TranType_Sale,
@@ -396,13 +396,20 @@ namespace Torrador.CustomClient.Drivers
                 count = state.workSocket.EndReceive(ar);
             }
             catch (ObjectDisposedException) { return; }
+            catch (SocketException ex)
+            {
+                AddLog(ex.Message + ":" + ex.StackTrace);
+                if (OnTxnSocketError != null)
+                    OnTxnSocketError(this, new OciusPaywareTxnSocketErrorEventArgs(ex.Message));
+                return;
+            }
 
             AddLog("TxnReceiveCallback>>Count>>" + count.ToString());
 
             if (count > 0)
             {
-                // A one-byte read is not appended, but a new read is still queued below.
-                if (count > 1)
+                // Every non-empty read is appended, and a new read is queued below.
+                if (count > 0)
                 {
                     // The transaction channel decodes with the system ANSI code page, while the
                     // status channel decodes with ASCII.
@@ -411,19 +418,31 @@ namespace Torrador.CustomClient.Drivers
                     // the text parsed as one transaction response.
                     if (state.sb.ToString().Contains(Environment.NewLine))
                     {
-                        // Text made only of line ends, or a read of 3 bytes or fewer, is thrown
-                        // away without parsing. The builder is still cleared below, so it does not
-                        // join the next response.
-                        if (state.sb.ToString().Replace(Environment.NewLine, "").Length > 1 && count > 3)
+                        // Text made only of line ends is thrown away without parsing. The builder
+                        // is still cleared below, so it does not join the next response.
+                        if (state.sb.ToString().Replace(Environment.NewLine, "").Length > 1)
                         {
                             string rawString = state.sb.ToString();
 
                             AddLog("TxnReceiveCallback>>sb>>" + rawString);
 
                             // BuildTxnResponse throws if the first field is not an integer or
-                            // there are fewer than 18 fields. No catch wraps this, so that
-                            // exception escapes the callback.
-                            TRecordResponse response = BuildTxnResponse(rawString);
+                            // there are fewer than 18 fields. That is reported through
+                            // OnTxnSocketError, the text is dropped and reading continues.
+                            TRecordResponse response;
+                            try
+                            {
+                                response = BuildTxnResponse(rawString);
+                            }
+                            catch (Exception ex)
+                            {
+                                AddLog(ex.Message + ":" + ex.StackTrace);
+                                if (OnTxnSocketError != null)
+                                    OnTxnSocketError(this, new OciusPaywareTxnSocketErrorEventArgs(ex.Message));
+                                Clear(state.sb);
+                                state.workSocket.BeginReceive(state.buffer, 0, 2048, 0, new AsyncCallback(TxnReceiveCallback), state);
+                                return;
+                            }
                             switch (response.Result)
                             {
                                 case TxnResponseCodes.TimeoutWaitingForCard:
