@@ -35,6 +35,8 @@ namespace Torrador.CustomClient.Drivers
             _ociusPaywareCommunicator = ociusPaywareCommunicator;
             LoginSucess = false;
             ErrorMessage = string.Empty;
+            _loginReqeustSent = false;
+            _closeMe = false;
         }
 
         private void _ociusPaywareCommunicator_OnTxnSocketError(object sender, OciusPaywareTxnSocketErrorEventArgs e)
