@@ -176,9 +176,9 @@ namespace Torrador.CustomClient.Drivers
         void _startTransactionTimer_Tick(object sender, EventArgs e)
         {
             _startTransactionTimer.Enabled = false;
-            // "G" uses the current culture: 12.50m gives "12.50", or "12,50" where the culture
-            // uses a decimal comma.
-            _startTransactionWorker = new PaymentExpressPayRequestBackgroundWoker(_client, _amount.ToString("G"), _tranType, _reference, _merchantReference, _captureToken);
+            // "G" with the invariant culture always uses a decimal point: 12.50m gives "12.50"
+            // whatever the machine's culture.
+            _startTransactionWorker = new PaymentExpressPayRequestBackgroundWoker(_client, _amount.ToString("G", System.Globalization.CultureInfo.InvariantCulture), _tranType, _reference, _merchantReference, _captureToken);
             _startTransactionWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_startTransactionWorker_RunWorkerCompleted);
             _startTransactionWorker.RunWorkerAsync();
         }
