@@ -112,6 +112,7 @@ namespace Torrador.CustomClient.Drivers
 			{
 				offscreen.DrawImageUnscaledAndClipped(myBitmap, 
 					new Rectangle(left,top, aviCapture1.Width, aviCapture1.Height));
+				myBitmap.Dispose();
 			}
 			else
 			{
@@ -121,14 +122,16 @@ namespace Torrador.CustomClient.Drivers
 			}
 			offscreen.Dispose();
 			offscreen = null;
+			Image oldImage = pictureBox1.Image;
 			pictureBox1.Image = newBitmap;
+			if (oldImage != null) { oldImage.Dispose(); }
 		}
 
         private void cmdTakePicture_Click(object sender, EventArgs e)
         {
             try
             {
-                Image bitmapCopy = pictureBox1.Image;
+                Image bitmapCopy = pictureBox1.Image == null ? null : new Bitmap(pictureBox1.Image);
                 if (OnPictureTaken != null) 
                     OnPictureTaken(this, bitmapCopy);
             }
