@@ -142,7 +142,7 @@ namespace Torrador.CustomClient.UI
 
 		public static string GetTimeSpanInHoursAndMinutes(TimeSpan timespan)
 		{
-			return Strings.STATUS_TIMECONNECTED.Replace("%1", timespan.Hours.ToString()).Replace("%2", timespan.Minutes.ToString());
+			return Strings.STATUS_TIMECONNECTED.Replace("%1", ((int)timespan.TotalHours).ToString()).Replace("%2", timespan.Minutes.ToString());
 		}
 
 
