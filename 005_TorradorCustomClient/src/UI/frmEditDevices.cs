@@ -371,7 +371,7 @@ namespace Torrador.CustomClient.UI
                             // written as a\r\nb and each value stays on one line.
                             val = val.Replace("\n", "\\n");
                             val = val.Replace("\r", "\\r");
-                            outputProperties += "<" + prop.Name + ">" + val + "</" + prop.Name + ">";
+                            outputProperties += "<" + prop.Name + ">" + System.Security.SecurityElement.Escape(val) + "</" + prop.Name + ">";
                         }
                     }
 
