@@ -102,11 +102,16 @@ namespace Torrador.Win.DeviceHandling.Comms
 			m_WritingData = true;
 			m_Timer.Stop();
 
-			WriteData();
-			ReadData();
-			
-			m_WritingData = false;
-			m_Timer.Start();
+			try
+			{
+				WriteData();
+				ReadData();
+			}
+			finally
+			{
+				m_WritingData = false;
+				m_Timer.Start();
+			}
 		}
 
 
@@ -190,8 +195,19 @@ namespace Torrador.Win.DeviceHandling.Comms
 				long newsize = info.Length;
 				info = null;
 
-				if ((newsize != m_LastByteRead) && ReadInputFileChanges(newsize))
+				// Text whose messages fail to parse or to be handled is reported and still counts
+				// as read, so the next tick does not deliver it again.
+				try
+				{
+					if ((newsize != m_LastByteRead) && ReadInputFileChanges(newsize))
+						m_LastByteRead = newsize;
+				}
+				catch (Exception e)
+				{
 					m_LastByteRead = newsize;
+					if (OnErrorOccurred != null)
+						OnErrorOccurred("FILE_RECEIVE", m_InputFilename, e);
+				}
 			}
 		}
 
@@ -302,7 +318,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 					message = new UTF8Encoding().GetString(info);
 					fs.Unlock(m_LastByteRead, newsize - m_LastByteRead);
 				}
-				catch { }
+				catch { return false; }
 				finally
 				{
 					fs.Flush();
