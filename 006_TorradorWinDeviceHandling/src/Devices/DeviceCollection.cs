@@ -72,6 +72,7 @@ namespace Torrador.Win.DeviceHandling.Devices
 				{   // if so, replace it
 					// The index passed in is ignored when a match is found, and the loop keeps
 					// going, so every entry with this id is overwritten.
+					DetachHandlers(this[i]);
 					this[i] = item;
                     bReplaced = true;
 				}
@@ -102,6 +103,54 @@ namespace Torrador.Win.DeviceHandling.Devices
         {
             if (OnPaymentProgress != null)
                 OnPaymentProgress(sender, e);
+        }
+
+        private void DetachHandlers(Device device)
+        {
+            if (device is IProvidesBarcodes)
+            {
+                ((IProvidesBarcodes)device).OnBarcodeReceived -= new BarcodeReceivedHandler(Collection_OnBarcodeScan);
+                ((IProvidesBarcodes)device).OnBarcodeError    -= new BarcodeErrorHandler(Collection_OnBarcodeError);
+            }
+
+            if (device is IProvidesSmartcards)
+            {
+                ((IProvidesSmartcards)device).OnSmartcardReceived -= new SmartcardReceivedHandler(Collection_OnSmartcardReceived);
+                ((IProvidesSmartcards)device).OnSmartcardError    -= new SmartcardErrorHandler(Collection_OnSmartcardError);
+            }
+
+            if (device is IProvidesPhotos)
+            {
+                ((IProvidesPhotos)device).OnPhotoReceived  -= new PhotoReceivedHandler(Collection_OnPhotoReceived);
+                ((IProvidesPhotos)device).OnPhotoCancelled -= new PhotoCancelledHandler(Collection_OnPhotoCancelled);
+                ((IProvidesPhotos)device).OnPhotoError     -= new PhotoErrorHandler(Collection_OnPhotoError);
+            }
+
+            if (device is ISupportsPayment)
+            {
+                ((ISupportsPayment)device).OnPaymentProcessed         -= new PaymentProcessedHandler(Collection_OnPaymentProcessed);
+                ((ISupportsPayment)device).OnPaymentRefused           -= new PaymentRefusedHandler(Collection_OnPaymentRefused);
+                ((ISupportsPayment)device).OnPaymentError             -= new PaymentErrorHandler(Collection_OnPaymentError);
+                ((ISupportsPayment)device).OnPaymentCancelled         -= new PaymentCancelledHandler(supportsPayment_OnPaymentCancelled);
+                ((ISupportsPayment)device).OnTokenGenerated           -= new TokenGeneratedHandler(supportsPayment_OnTokenGenerated);
+                ((ISupportsPayment)device).OnTokenGeneratedPartially  -= new TokenGeneratedPartiallyHandler(SupportsPayment_OnTokenGeneratedPartially);
+                ((ISupportsPayment)device).OnTokenRefused             -= new TokenRefusedHandler(supportsPayment_OnTokenRefused);
+                ((ISupportsPayment)device).OnPaymentVoidProcessed     -= new PaymentVoidProcessedHandler(SupportsPayment_OnPaymentVoidProcessed);
+                ((ISupportsPayment)device).OnPaymentProgress          -= new PaymentProgressHandler(SupportsPayment_OnPaymentProgress);
+                ((ISupportsPayment)device).OnCustomCommandCallBack    -= new CustomCommandCallBackHandler(SupportsPayment_OnCustomCommandCallBack);
+            }
+
+            if (device is IStoresPaymentData)
+            {
+                ((IStoresPaymentData)device).OnSavePaymentData -= new SavePaymentDataHandler(PrintPreviousCardPayment_OnSavePaymentData);
+            }
+
+            if (device is IScansDocument)
+            {
+                ((IScansDocument)device).OnDocumentScanCancelled  -= new DocumentScanCancelledHandler(m_DeviceCollection_OnDocumentScanCancelled);
+                ((IScansDocument)device).OnDocumentScanError      -= new DocumentScanErrorHandler(m_DeviceCollection_OnDocumentScanError);
+                ((IScansDocument)device).OnDocumentScanned        -= new DocumentScannedHandler(m_DeviceCollection_OnDocumentScanned);
+            }
         }
         
         void SupportsPayment_OnPaymentVoidProcessed(object sender, PaymentVoidProcessedEventArgs e)
