@@ -103,9 +103,9 @@ namespace Torrador.Win.DeviceHandling.Devices
         }
 
         /// <summary>
-        /// This event is not virtual, unlike the others, so a derived driver cannot override how it
-        /// is declared.
+        /// This event is virtual, like the others, so a derived driver can override it and raise it
+        /// itself.
         /// </summary>
-        public event CustomCommandCallBackHandler OnCustomCommandCallBack;
+        public virtual event CustomCommandCallBackHandler OnCustomCommandCallBack;
     }
 }
