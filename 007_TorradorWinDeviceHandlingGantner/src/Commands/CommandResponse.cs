@@ -35,7 +35,7 @@ namespace Torrador.Win.DeviceHandling.Gantner.Commands
         /// </summary>
         public T GetParameterValue<T>(string key, T defaultValue)
         {
-            if (Parameters.ContainsKey(key))
+            if (Parameters != null && Parameters.ContainsKey(key))
             {
                 return (T)Parameters[key];
             }
