@@ -138,8 +138,8 @@ namespace Torrador.Win.DeviceHandling.Gantner.Controllers
                 {
                     var response = Encoding.UTF8.GetString(_datagramReceived.ToArray());
 
-                    // Casting the byte to char matches only for single-byte UTF-8 values, which
-                    // keeps string indexes equal to byte indexes.
+                    // Casting the byte to char matches only for single-byte UTF-8 values. These
+                    // indexes count characters; the bytes to discard are counted further down.
                     var responseBeginning = StartOfFrame == 0 ? 0 : response.IndexOf((char) StartOfFrame) + 1;
                     var responseEnd = EndOfFrame == 0 ? response.Length : response.IndexOf((char) EndOfFrame, responseBeginning);
 
@@ -158,7 +158,10 @@ namespace Torrador.Win.DeviceHandling.Gantner.Controllers
 
                     // Discards everything up to and including the end byte, so any bytes before
                     // the start byte are dropped with the frame.
-                    _datagramReceived = Utils.Skip(_datagramReceived, responseEnd + 1);
+                    var frameEndByte = EndOfFrame == 0
+                        ? _datagramReceived.Count - 1
+                        : _datagramReceived.IndexOf(EndOfFrame, StartOfFrame == 0 ? 0 : _datagramReceived.IndexOf(StartOfFrame) + 1);
+                    _datagramReceived = Utils.Skip(_datagramReceived, frameEndByte + 1);
                 }
             }
             catch (Exception e)
