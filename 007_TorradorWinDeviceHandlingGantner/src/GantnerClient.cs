@@ -69,7 +69,7 @@ namespace Torrador.Win.DeviceHandling.Gantner
             _timePostInitializationSteps.Enabled = false;
 
             // All handlers attach to shared MainController objects. A second client would receive
-            // the same events, and nothing here detaches them.
+            // the same events, and only Dispose detaches them.
             MainController.CommunicationController.CommandReceived += new CommunicationController.CommandReceivedTextEventHandler(CommunicationController_CommandReceived);
             MainController.CommunicationController.CommandSent += new CommunicationController.CommandSentTextEventHandler(CommunicationController_CommandSent);
             MainController.CommunicationController.LoginCompleted += new CommunicationController.LoginCompletedEventHandler(CommunicationController_LoginCompleted);
@@ -421,9 +421,23 @@ namespace Torrador.Win.DeviceHandling.Gantner
         
         public void Dispose()
         {
-            // Only closes the connection. The timer and the event subscriptions on MainController
-            // remain.
+            // Closes the connection, disposes the timer and detaches the handlers from
+            // MainController.
             MainController.JsonInterfaceController.Close();
+            _timePostInitializationSteps.Enabled = false;
+            _timePostInitializationSteps.Elapsed -= new ElapsedEventHandler(_timePostInitializationSteps_Elapsed);
+            _timePostInitializationSteps.Dispose();
+
+            MainController.CommunicationController.CommandReceived -= new CommunicationController.CommandReceivedTextEventHandler(CommunicationController_CommandReceived);
+            MainController.CommunicationController.CommandSent -= new CommunicationController.CommandSentTextEventHandler(CommunicationController_CommandSent);
+            MainController.CommunicationController.LoginCompleted -= new CommunicationController.LoginCompletedEventHandler(CommunicationController_LoginCompleted);
+            MainController.CommunicationController.CommunicationInitialized -= new CommunicationController.CommunicationInitializedHandler(CommunicationController_CommunicationInitialized);
+
+            MainController.DeviceController.DevicesChanged -= new DeviceController.DevicesChangedHandler(DeviceController_DevicesChanged);
+            MainController.JsonInterfaceController.ClientError -= new JsonInterfaceController.ErrorEventHandler(JsonInterfaceController_ClientError);
+            MainController.CommunicationController.Error -= new CommunicationController.ErrorEventHandler(CommunicationController_Error);
+            MainController.CommunicationController.NotificationReceived -= new CommunicationController.NotificationReceveidTextEventHandler(CommunicationController_NotificationReceived);
+            MainController.JsonInterfaceController.ClientDisconnected -= new EventHandler(JsonInterfaceController_ClientDisconnected);
         }
 
     #endregion
