@@ -1226,7 +1226,7 @@ namespace DALTATO.OciusCtrl
 
         public bool ContinueTxn(ContinueActionIDs continueId, string data = "")
         {
-            log.Info("Entered ContinueTxn(" + continueId.ToString() + "," + data + ")");
+            log.Info("Entered ContinueTxn(" + continueId.ToString() + "," + (continueId == ContinueActionIDs.ReplaceAccount && data != string.Empty ? "****" : data) + ")");
             bool result = false;
             string ContCmd = string.Empty;
             try
@@ -2058,7 +2058,7 @@ namespace DALTATO.OciusCtrl
                                                         if (printerStatus == (int)PrinterStatus.Ready)
                                                         {
                                                             //print receipt
-                                                            if (!PrintReceipt(this.BuildReceiptData(CurrentDevice, BuildCustomerReceipt(outBound.Parameters))))
+                                                            if (!PrintReceipt(this.BuildReceiptData(CurrentDevice, BuildCustomerReceipt(string.Join(",", parts.Skip(4))))))
                                                                 MessageReceived?.Invoke(new StatusMessageArgs { StatusCode = StatusCodes.PrinterError, StatusDescription = "Error with the receipt data" });
                                                         }
                                                         else
@@ -2582,23 +2582,25 @@ namespace DALTATO.OciusCtrl
                 var bytesRead = state.workSocket.EndReceive(ar);
                 if (bytesRead > 0)
                 {
-                    // A one-byte read is never parsed or added to the buffer.
-                    if (bytesRead > 1)
+                    // Every read is added to the buffer, however short.
+                    if (bytesRead > 0)
                     {
                         // Transaction replies are decoded with the system default code page, while
                         // status lines use ASCII.
                         state.sb.Append(Encoding.Default.GetString(state.buffer, 0, bytesRead));
                         // Parsing waits until a line end has arrived. Until then, reads keep
                         // adding to the buffer.
-                        if (state.sb.ToString().Contains("\r\n"))
+                        while (state.sb.ToString().Contains("\r\n"))
                         {
+                            string pending = state.sb.ToString();
+                            int lineEnd = pending.IndexOf("\r\n") + 2;
+                            state.sb.Clear().Append(pending, 0, lineEnd);
                             // A reply that is only line ends, or a single character, is dropped
                             // without raising an event.
                             if (state.sb.ToString().Replace("\r\n", "").Length > 1)//ignore blank messages caused by console screen message blanking
                             {
-                                // This threshold is tested on the size of the latest read, not on
-                                // the whole buffered reply.
-                                if (bytesRead > 3)
+                                // This threshold is tested on the size of the whole buffered reply.
+                                if (state.sb.Length > 3)
                                 {
                                     TRecordResponse txnStatus = Ocius.BuildTxnResponse(state.sb.ToString());
                                     log.Debug("TxnStatus - " + state.sb.ToString());
@@ -2861,8 +2863,9 @@ namespace DALTATO.OciusCtrl
                                 }
                             }
                             // The buffer is cleared only after a complete reply has been handled.
-                            // Text before the line end is never kept apart from text after it.
+                            // Text after the line end is kept for the next reply.
                             state.sb.Clear();
+                            state.sb.Append(pending, lineEnd, pending.Length - lineEnd);
                         }
                     }
                     // Get the rest of the data.
@@ -2885,10 +2888,18 @@ namespace DALTATO.OciusCtrl
                     StatusDescription = e.Message
                 });
                 // Any parse or handler exception also ends the transaction connection, so
-                // txnInProgress is cleared through DisconnectCallback.
-                state.workSocket.Shutdown(SocketShutdown.Both);
-                state.workSocket.BeginDisconnect(true,
-                    new AsyncCallback(DisconnectCallback), state);
+                // txnInProgress is cleared through DisconnectCallback, or directly when the
+                // socket can no longer be shut down.
+                try
+                {
+                    state.workSocket.Shutdown(SocketShutdown.Both);
+                    state.workSocket.BeginDisconnect(true,
+                        new AsyncCallback(DisconnectCallback), state);
+                }
+                catch (Exception)
+                {
+                    txnInProgress = false;
+                }
             }
         }
 
