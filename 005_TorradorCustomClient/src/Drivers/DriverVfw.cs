@@ -181,7 +181,8 @@ namespace Torrador.CustomClient.Drivers
                 _vfwform.Dispose();
                 _vfwform = null;
             }
-            OnPhotoCancelled(this, new PhotoCancelledEventArgs(this));
+            if (OnPhotoCancelled != null)
+                OnPhotoCancelled(this, new PhotoCancelledEventArgs(this));
         }
 
         private void vfwform_OnPictureTaken(object sender, Image picture)
@@ -199,7 +200,8 @@ namespace Torrador.CustomClient.Drivers
             g.DrawImage(picture, 0, 0, _width, _height);
             g.Dispose();
 
-            OnPhotoReceived(this, new PhotoReceivedEventArgs(this, newImage));
+            if (OnPhotoReceived != null)
+                OnPhotoReceived(this, new PhotoReceivedEventArgs(this, newImage));
         }
 
         #endregion
