@@ -439,10 +439,9 @@ namespace Torrador.CustomClient.Drivers
                 }
 
                 var orderId = merchantReference;
-                // The "F" format gives two decimal places in the current culture. For example,
-                // 12.5 becomes "12.50", though a culture that uses a comma separator would give
-                // "12,50".
-                var amtouncToCharge = amount.ToString("F");
+                // The "F" format gives two decimal places with a decimal point whatever the
+                // machine's culture. For example, 12.5 becomes "12.50".
+                var amtouncToCharge = amount.ToString("F", System.Globalization.CultureInfo.InvariantCulture);
                 // "M" marks a cardholder-not-present transaction. An empty string means the
                 // cardholder is present.
                 var customerIndicator = cardholderNotPresent ? "M" : "";
@@ -541,7 +540,7 @@ namespace Torrador.CustomClient.Drivers
         {
             try
             {
-                var amountInString = amount.ToString("F");
+                var amountInString = amount.ToString("F", System.Globalization.CultureInfo.InvariantCulture);
                 var customerIndicator = cardholderNotPresent ? "M" : "";
                 // The void calls _pinpad directly without the login, printer or connection checks
                 // that RequestPayment makes. A null _pinpad throws and is reported as a payment

@@ -359,9 +359,9 @@ namespace Torrador.CustomClient.Drivers
                 }
 
                 string orderId = merchantReference;
-                // "F" uses the current culture's decimal separator and its default of two
-                // decimals. For example, 12.5 becomes "12.50" under an English culture.
-                string purchaseAmount = amount.ToString("F");
+                // "F" with the invariant culture gives two decimals and a decimal point. For
+                // example, 12.5 becomes "12.50" under any culture.
+                string purchaseAmount = amount.ToString("F", System.Globalization.CultureInfo.InvariantCulture);
                 // "M" marks the transaction as cardholder not present. Otherwise the indicator is
                 // null.
                 string ecommIndicator = cardholderNotPresent ? "M" : null;
@@ -456,7 +456,7 @@ namespace Torrador.CustomClient.Drivers
         {
             try
             {
-                string purchaseAmount = amount.ToString("F");
+                string purchaseAmount = amount.ToString("F", System.Globalization.CultureInfo.InvariantCulture);
                 string ecommIndicator = cardholderNotPresent ? "M" : null;
 
                 _client.PurchaseCorrection(orderId, purchaseAmount, ecommIndicator, transactionNumber);
