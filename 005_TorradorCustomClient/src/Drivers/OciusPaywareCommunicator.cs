@@ -414,10 +414,13 @@ namespace Torrador.CustomClient.Drivers
                     // The transaction channel decodes with the system ANSI code page, while the
                     // status channel decodes with ASCII.
                     state.sb.Append(Encoding.Default.GetString(state.buffer, 0, count));
-                    // Bytes keep building up in state.sb until a line end arrives. Only then is
-                    // the text parsed as one transaction response.
-                    if (state.sb.ToString().Contains(Environment.NewLine))
+                    // Bytes keep building up in state.sb until a line end arrives. Then each
+                    // complete line is parsed as one transaction response.
+                    while (state.sb.ToString().Contains(Environment.NewLine))
                     {
+                        string pending = state.sb.ToString();
+                        int lineEnd = pending.IndexOf(Environment.NewLine) + Environment.NewLine.Length;
+                        state.sb.Clear().Append(pending, 0, lineEnd);
                         // Text made only of line ends is thrown away without parsing. The builder
                         // is still cleared below, so it does not join the next response.
                         if (state.sb.ToString().Replace(Environment.NewLine, "").Length > 1)
@@ -428,7 +431,7 @@ namespace Torrador.CustomClient.Drivers
 
                             // BuildTxnResponse throws if the first field is not an integer or
                             // there are fewer than 18 fields. That is reported through
-                            // OnTxnSocketError, the text is dropped and reading continues.
+                            // OnTxnSocketError, the line is dropped and the next one is read.
                             TRecordResponse response;
                             try
                             {
@@ -440,8 +443,8 @@ namespace Torrador.CustomClient.Drivers
                                 if (OnTxnSocketError != null)
                                     OnTxnSocketError(this, new OciusPaywareTxnSocketErrorEventArgs(ex.Message));
                                 Clear(state.sb);
-                                state.workSocket.BeginReceive(state.buffer, 0, 2048, 0, new AsyncCallback(TxnReceiveCallback), state);
-                                return;
+                                state.sb.Append(pending, lineEnd, pending.Length - lineEnd);
+                                continue;
                             }
                             switch (response.Result)
                             {
@@ -568,9 +571,10 @@ namespace Torrador.CustomClient.Drivers
                                     break;
                             }
                         }
-                        // The builder is cleared once a line end has been seen, whether or not a
-                        // response was parsed from it.
+                        // The line is cleared once it has been seen, whether or not a response
+                        // was parsed from it; text after its line end is kept for the next one.
                         Clear(state.sb);
+                        state.sb.Append(pending, lineEnd, pending.Length - lineEnd);
                     }
                 }
                 // The read is re-armed after every non-empty read, so the same connection keeps
