@@ -39,6 +39,15 @@ namespace Tests
 
             client.RequestTest(100);
             Assert.True(Pump.Until(() => tested == 100));
+
+            // A record that cannot be read is reported once and skipped; the link goes on polling.
+            var errors = new List<System.Exception>();
+            client.OnErrorOccurred += (type, data, ex) => errors.Add(ex);
+            File.AppendAllText(toClient, "<message deviceid=\"three\" subject=\"OPENGATE\"></message>\r\n");
+            Assert.True(Pump.Until(() => errors.Count > 0));
+            server.SendMessage(new Message(5, "PRINTRECEIPT"));
+            Assert.True(Pump.Until(() => atClient.Any(m => m.Subject == "PRINTRECEIPT")));
+            Assert.Single(errors);
             client.Dispose();
             server.Dispose();
         }

@@ -156,6 +156,32 @@ namespace Tests
         }
 
         [Fact]
+        public void TxnReplies_TwoInOneReadAndALineEndInOneByte_AreEachParsed()
+        {
+            TcpListener txn = new TcpListener(IPAddress.Loopback, 0), status = new TcpListener(IPAddress.Loopback, 0);
+            txn.Start();
+            status.Start();
+            using (Control010 ctl = new Control010(null, "", "", ((IPEndPoint)txn.LocalEndpoint).Port, ((IPEndPoint)status.LocalEndpoint).Port))
+            using (TcpClient service = status.AcceptTcpClient())
+            {
+                Assert.True(ctl.Ocius.SendTxnRecord("12.50", "R1", ""));
+                using (TcpClient terminal = txn.AcceptTcpClient())
+                {
+                    NetworkStream stream = terminal.GetStream();
+                    Action<string> send = text => { stream.Write(Encoding.ASCII.GetBytes(text), 0, text.Length); stream.Flush(); System.Threading.Thread.Sleep(100); };
+                    send("-135,0,,,,,,,,,,,,,,,,Timeout\r\n0,1,12.50,,,,,,,,,,,,,,,PIN VERIFIED\r");
+                    send("\n");
+
+                    Ocius.StatusMessageArgs paid = ctl.WaitFor(Ocius.StatusCodes.SuccesfullPayment);
+                    Assert.Contains(ctl.Messages, m => m.StatusCode == Ocius.StatusCodes.TimeoutWaitingForCard);
+                    Assert.Equal("12.50", Ocius.BuildTxnResponse(paid.Parameters).TotalTxnValueProcessed);
+                }
+                txn.Stop();
+                status.Stop();
+            }
+        }
+
+        [Fact]
         public void Amount_WithSeparatorOrSign_IsRefusedAndNothingSent()
         {
             using (OciusServer server = startServer())
