@@ -284,6 +284,13 @@ namespace Tests
                 Assert.Equal("4.20", ProgramRig.Values(rig.Single("PAYMENTRECEIVED"), "TRANSACTIONVALUE")[0]);
                 Assert.Equal("REFUND", ProgramRig.Values(rig.Single("SAVEPAYMENTDATA"), "TRANTYPE")[0]);
                 Assert.StartsWith("TKN", ProgramRig.Values(rig.Single("TOKENGENERATED"), "GENERATEDTOKEN")[0]);
+
+                // Where the decimal separator is a comma, the record still carries a decimal point.
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+                try { rig.Receive(3, "REQUESTPAYMENT", ProgramRig.Payment("RF8", "1,50", false)); }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null; }
+                Assert.Equal("1.50", server.Requests.Last(r => r.StartsWith("T,")).Split(',')[10]);
             }
         }
 
