@@ -408,174 +408,170 @@ namespace Torrador.CustomClient.Drivers
 
             if (count > 0)
             {
-                // Every non-empty read is appended, and a new read is queued below.
-                if (count > 0)
+                // The transaction channel decodes with the system ANSI code page, while the
+                // status channel decodes with ASCII.
+                state.sb.Append(Encoding.Default.GetString(state.buffer, 0, count));
+                // Bytes keep building up in state.sb until a line end arrives. Then each
+                // complete line is parsed as one transaction response.
+                while (state.sb.ToString().Contains(Environment.NewLine))
                 {
-                    // The transaction channel decodes with the system ANSI code page, while the
-                    // status channel decodes with ASCII.
-                    state.sb.Append(Encoding.Default.GetString(state.buffer, 0, count));
-                    // Bytes keep building up in state.sb until a line end arrives. Then each
-                    // complete line is parsed as one transaction response.
-                    while (state.sb.ToString().Contains(Environment.NewLine))
+                    string pending = state.sb.ToString();
+                    int lineEnd = pending.IndexOf(Environment.NewLine) + Environment.NewLine.Length;
+                    state.sb.Clear().Append(pending, 0, lineEnd);
+                    // Text made only of line ends is thrown away without parsing. The builder
+                    // is still cleared below, so it does not join the next response.
+                    if (state.sb.ToString().Replace(Environment.NewLine, "").Length > 1)
                     {
-                        string pending = state.sb.ToString();
-                        int lineEnd = pending.IndexOf(Environment.NewLine) + Environment.NewLine.Length;
-                        state.sb.Clear().Append(pending, 0, lineEnd);
-                        // Text made only of line ends is thrown away without parsing. The builder
-                        // is still cleared below, so it does not join the next response.
-                        if (state.sb.ToString().Replace(Environment.NewLine, "").Length > 1)
+                        string rawString = state.sb.ToString();
+
+                        AddLog("TxnReceiveCallback>>sb>>" + rawString);
+
+                        // BuildTxnResponse throws if the first field is not an integer or
+                        // there are fewer than 18 fields. That is reported through
+                        // OnTxnSocketError, the line is dropped and the next one is read.
+                        TRecordResponse response;
+                        try
                         {
-                            string rawString = state.sb.ToString();
-
-                            AddLog("TxnReceiveCallback>>sb>>" + rawString);
-
-                            // BuildTxnResponse throws if the first field is not an integer or
-                            // there are fewer than 18 fields. That is reported through
-                            // OnTxnSocketError, the line is dropped and the next one is read.
-                            TRecordResponse response;
-                            try
-                            {
-                                response = BuildTxnResponse(rawString);
-                            }
-                            catch (Exception ex)
-                            {
-                                AddLog(ex.Message + ":" + ex.StackTrace);
-                                if (OnTxnSocketError != null)
-                                    OnTxnSocketError(this, new OciusPaywareTxnSocketErrorEventArgs(ex.Message));
-                                Clear(state.sb);
-                                state.sb.Append(pending, lineEnd, pending.Length - lineEnd);
-                                continue;
-                            }
-                            switch (response.Result)
-                            {
-                                case TxnResponseCodes.TimeoutWaitingForCard:
-                                    if (OnTxnMessageRecieved != null)
-                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.TimeoutWaitingForCard, Parameters = state.sb.ToString(), StatusDescription = "Timeout Waiting For Card", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.CancelledTxn:
-                                    // TerminateLoop "1" marks the final response of a transaction.
-                                    // A cancel with any other value raises no event.
-                                    if (response.TerminateLoop == "1")
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.TransactionCancelled, ScreenMessage = response.CustomerVerificationMethod, Parameters = state.sb.ToString(), StatusDescription = "Transaction Cancelled", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.Completed:
-                                    // The branches below test the CustomerVerificationMethod text
-                                    // in order, and the first match wins. The generic "complete"
-                                    // check comes before the offline-upload checks, so any text
-                                    // that also contains "complete" is reported as a reprint.
-                                    if (response.CustomerVerificationMethod.Contains("Logout Successful"))
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.LogoutSuccess, StatusDescription = "Logout Success", TRecord = response });
-                                    }
-                                    else if (response.CustomerVerificationMethod.Contains("Login Successful"))
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.LoginSuccess, StatusDescription = "Login Success", TRecord = response });
-                                    }
-                                    else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("complete"))
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.ReprintSuccess, Parameters = state.sb.ToString(), StatusDescription = "Receipt Reprint Succesfull", TRecord = response });
-                                    }
-                                    else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("offline upload successfull"))
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.OfflineUploadSuccess, Parameters = state.sb.ToString(), StatusDescription = "Offline Txn Upload Success", TRecord = response });
-                                    }
-                                    else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("offline upload failed"))
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.OfflineUploadFailed, Parameters = state.sb.ToString(), StatusDescription = "Offline Txn Upload Failed", TRecord = response });
-                                    }
-                                    else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("no offline txns"))
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.NoOfflineTxns, Parameters = state.sb.ToString(), StatusDescription = "No Offline Txns", TRecord = response });
-                                    }
-                                    else if (response.TerminateLoop == "1")
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.SuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = "Succesfull Payment", TRecord = response });
-                                    }
-                                    break;
-
-                                case TxnResponseCodes.Declined:
-                                    if (response.TerminateLoop == "1")
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.UnsuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = "Unsuccesfull Payment", TRecord = response });
-                                    }
-                                    break;
-
-                                case TxnResponseCodes.PedUserNotLoggedIn:
-                                    if (OnTxnMessageRecieved != null)
-                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.PedUserNotLoggedIn, Parameters = state.sb.ToString(), StatusDescription = "Ped User Not Logged In", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.PedUserAlreadyLoggedIn:
-                                    if (OnTxnMessageRecieved != null)
-                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.PedUserAlreadyLoggedIn, Parameters = state.sb.ToString(), StatusDescription = "Ped User Already Logged In", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.ReprintReportFailed:
-                                    if (OnTxnMessageRecieved != null)
-                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.RePrintFailed, Parameters = state.sb.ToString(), StatusDescription = "Receipt Reprint Failed", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.UnspecifiedError2:
-                                    if (OnTxnMessageRecieved != null)
-                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.ServiceNotAllowed, Parameters = state.sb.ToString(), StatusDescription = "Service Not Allowed", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.Authorised:
-                                    // An authorised result that is not yet final (TerminateLoop
-                                    // "0") asks the client to confirm the auth code, usually
-                                    // followed by ContinueTxn.
-                                    if (response.TerminateLoop == "0")
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.ConfirmAuthCode, Parameters = state.sb.ToString(), StatusDescription = "Confirm Auth", TRecord = response });
-                                    }
-                                    break;
-
-                                case TxnResponseCodes.EFTNotConfigured:
-                                    if (OnTxnMessageRecieved != null)
-                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.EFTNotConfigured, Parameters = state.sb.ToString(), StatusDescription = "EFT Not Configured", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.CardSchemeNotRecognised:
-                                    if (OnTxnMessageRecieved != null)
-                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.CardSchemeNotRecognised, Parameters = state.sb.ToString(), StatusDescription = "Card Scheme Not Recognised", TRecord = response });
-                                    break;
-
-                                case TxnResponseCodes.Rejected:
-                                    if (response.TerminateLoop == "1")
-                                    {
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.UnsuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = "Unsuccesfull Payment", TRecord = response });
-                                    }
-                                    break;
-
-                                default:
-                                    // Only final responses with a negative result code become a
-                                    // failed payment. Other unlisted codes are dropped. In this
-                                    // one case the verification text is used as the description,
-                                    // and no TRecord is attached.
-                                    if ((response.TerminateLoop == "1") && ((int)response.Result < 0))
-                                        if (OnTxnMessageRecieved != null)
-                                            OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.UnsuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = response.CustomerVerificationMethod });
-                                    break;
-                            }
+                            response = BuildTxnResponse(rawString);
                         }
-                        // The line is cleared once it has been seen, whether or not a response
-                        // was parsed from it; text after its line end is kept for the next one.
-                        Clear(state.sb);
-                        state.sb.Append(pending, lineEnd, pending.Length - lineEnd);
+                        catch (Exception ex)
+                        {
+                            AddLog(ex.Message + ":" + ex.StackTrace);
+                            if (OnTxnSocketError != null)
+                                OnTxnSocketError(this, new OciusPaywareTxnSocketErrorEventArgs(ex.Message));
+                            Clear(state.sb);
+                            state.sb.Append(pending, lineEnd, pending.Length - lineEnd);
+                            continue;
+                        }
+                        switch (response.Result)
+                        {
+                            case TxnResponseCodes.TimeoutWaitingForCard:
+                                if (OnTxnMessageRecieved != null)
+                                    OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.TimeoutWaitingForCard, Parameters = state.sb.ToString(), StatusDescription = "Timeout Waiting For Card", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.CancelledTxn:
+                                // TerminateLoop "1" marks the final response of a transaction.
+                                // A cancel with any other value raises no event.
+                                if (response.TerminateLoop == "1")
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.TransactionCancelled, ScreenMessage = response.CustomerVerificationMethod, Parameters = state.sb.ToString(), StatusDescription = "Transaction Cancelled", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.Completed:
+                                // The branches below test the CustomerVerificationMethod text
+                                // in order, and the first match wins. The generic "complete"
+                                // check comes before the offline-upload checks, so any text
+                                // that also contains "complete" is reported as a reprint.
+                                if (response.CustomerVerificationMethod.Contains("Logout Successful"))
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.LogoutSuccess, StatusDescription = "Logout Success", TRecord = response });
+                                }
+                                else if (response.CustomerVerificationMethod.Contains("Login Successful"))
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.LoginSuccess, StatusDescription = "Login Success", TRecord = response });
+                                }
+                                else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("complete"))
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.ReprintSuccess, Parameters = state.sb.ToString(), StatusDescription = "Receipt Reprint Succesfull", TRecord = response });
+                                }
+                                else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("offline upload successfull"))
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.OfflineUploadSuccess, Parameters = state.sb.ToString(), StatusDescription = "Offline Txn Upload Success", TRecord = response });
+                                }
+                                else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("offline upload failed"))
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.OfflineUploadFailed, Parameters = state.sb.ToString(), StatusDescription = "Offline Txn Upload Failed", TRecord = response });
+                                }
+                                else if ((response.TerminateLoop == "1") && response.CustomerVerificationMethod.ToLower().Contains("no offline txns"))
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.NoOfflineTxns, Parameters = state.sb.ToString(), StatusDescription = "No Offline Txns", TRecord = response });
+                                }
+                                else if (response.TerminateLoop == "1")
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.SuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = "Succesfull Payment", TRecord = response });
+                                }
+                                break;
+
+                            case TxnResponseCodes.Declined:
+                                if (response.TerminateLoop == "1")
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.UnsuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = "Unsuccesfull Payment", TRecord = response });
+                                }
+                                break;
+
+                            case TxnResponseCodes.PedUserNotLoggedIn:
+                                if (OnTxnMessageRecieved != null)
+                                    OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.PedUserNotLoggedIn, Parameters = state.sb.ToString(), StatusDescription = "Ped User Not Logged In", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.PedUserAlreadyLoggedIn:
+                                if (OnTxnMessageRecieved != null)
+                                    OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.PedUserAlreadyLoggedIn, Parameters = state.sb.ToString(), StatusDescription = "Ped User Already Logged In", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.ReprintReportFailed:
+                                if (OnTxnMessageRecieved != null)
+                                    OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.RePrintFailed, Parameters = state.sb.ToString(), StatusDescription = "Receipt Reprint Failed", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.UnspecifiedError2:
+                                if (OnTxnMessageRecieved != null)
+                                    OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.ServiceNotAllowed, Parameters = state.sb.ToString(), StatusDescription = "Service Not Allowed", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.Authorised:
+                                // An authorised result that is not yet final (TerminateLoop
+                                // "0") asks the client to confirm the auth code, usually
+                                // followed by ContinueTxn.
+                                if (response.TerminateLoop == "0")
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.ConfirmAuthCode, Parameters = state.sb.ToString(), StatusDescription = "Confirm Auth", TRecord = response });
+                                }
+                                break;
+
+                            case TxnResponseCodes.EFTNotConfigured:
+                                if (OnTxnMessageRecieved != null)
+                                    OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.EFTNotConfigured, Parameters = state.sb.ToString(), StatusDescription = "EFT Not Configured", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.CardSchemeNotRecognised:
+                                if (OnTxnMessageRecieved != null)
+                                    OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.CardSchemeNotRecognised, Parameters = state.sb.ToString(), StatusDescription = "Card Scheme Not Recognised", TRecord = response });
+                                break;
+
+                            case TxnResponseCodes.Rejected:
+                                if (response.TerminateLoop == "1")
+                                {
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.UnsuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = "Unsuccesfull Payment", TRecord = response });
+                                }
+                                break;
+
+                            default:
+                                // Only final responses with a negative result code become a
+                                // failed payment. Other unlisted codes are dropped. In this
+                                // one case the verification text is used as the description,
+                                // and no TRecord is attached.
+                                if ((response.TerminateLoop == "1") && ((int)response.Result < 0))
+                                    if (OnTxnMessageRecieved != null)
+                                        OnTxnMessageRecieved(this, new OciusPaywareStatusMessageArgs() { StatusCode = StatusCodes.UnsuccesfullPayment, Parameters = state.sb.ToString(), StatusDescription = response.CustomerVerificationMethod });
+                                break;
+                        }
                     }
+                    // The line is cleared once it has been seen, whether or not a response
+                    // was parsed from it; text after its line end is kept for the next one.
+                    Clear(state.sb);
+                    state.sb.Append(pending, lineEnd, pending.Length - lineEnd);
                 }
                 // The read is re-armed after every non-empty read, so the same connection keeps
                 // delivering responses. This is why ContinueTxn can reuse clientSock.
