@@ -168,7 +168,7 @@ namespace Torrador.CustomClient.Drivers
             try
             {
                 // Begin receiving the data from the remote device.
-                state.workSocket.BeginReceive(state.buffer, 0, 2048, 0, new AsyncCallback(StatusReceiveCallback), state);
+                state.workSocket.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(StatusReceiveCallback), state);
             }
             catch (Exception ex)
             {
@@ -374,7 +374,7 @@ namespace Torrador.CustomClient.Drivers
                 // The next read is only queued after the whole batch has been handled. If an
                 // exception is thrown earlier, the status stream stops until StatusSocketConnect
                 // is called again.
-                state.workSocket.BeginReceive(state.buffer, 0, 2048, 0, new AsyncCallback(StatusReceiveCallback), state);
+                state.workSocket.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(StatusReceiveCallback), state);
             }
             catch (Exception ex)
             {
@@ -575,7 +575,7 @@ namespace Torrador.CustomClient.Drivers
                 }
                 // The read is re-armed after every non-empty read, so the same connection keeps
                 // delivering responses. This is why ContinueTxn can reuse clientSock.
-                state.workSocket.BeginReceive(state.buffer, 0, 2048, 0, new AsyncCallback(TxnReceiveCallback), state);
+                state.workSocket.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(TxnReceiveCallback), state);
             }
             else AddLog("TxnReceiveCallback>>ShutingDown>>");
         }
@@ -603,7 +603,7 @@ namespace Torrador.CustomClient.Drivers
         private void TxnReceive(StateObject state)
         {
             // Begin receiving the data from the remote device.
-            state.workSocket.BeginReceive(state.buffer, 0, 2048, 0, new AsyncCallback(TxnReceiveCallback), state);
+            state.workSocket.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(TxnReceiveCallback), state);
         }
 
         private bool IsSocketConnected(Socket s)
