@@ -24,7 +24,7 @@ using Ocius = DALTATO.OciusCtrl.Ocius;
 namespace Tests
 {
     /// <summary>
-    /// The Ocius service stand-in on free loopback ports, driven by part 010's socket control, by
+    /// The Ocius service stand-in on free loopback ports, driven by DALTATO.OciusCtrl's socket control, by
     /// the windowless plug-in, and through the program by the OciusPayware and Ocius drivers.
     /// </summary>
     public class OciusTests
@@ -197,8 +197,8 @@ namespace Tests
         [Fact]
         public void WindowlessPlugin_LoadsAndStopsAtTheControlsConstructor_ItsHandlerMapsResults()
         {
-            // 008's builder loads the plug-in beside the program; its Initialize subscribes to the
-            // control's messages and then builds part 010's control, which Mono cannot compile.
+            // The Plugins builder loads the plug-in beside the program; its Initialize subscribes to the
+            // control's messages and then builds the DALTATO.OciusCtrl control, which Mono cannot compile.
             IOciusWindowless plugin = OciusWindowlessBuilder.GetOciusWindowless();
             Exception stop = Record.Exception(() => plugin.Initialize("", "127.0.0.1", 1, "PDF", Path.GetTempPath(), "r.txt"));
             Assert.Contains("System.Printing", stop.Message);
@@ -434,7 +434,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Part 010's constructor cannot run under Mono: its body names WPF's System.Printing
+        /// The DALTATO.OciusCtrl constructor cannot run under Mono: its body names WPF's System.Printing
         /// (LocalPrintServer), which Mono lacks, so the whole constructor fails to compile at run
         /// time with FileNotFoundException before its first line. The control is therefore made
         /// without it and given what the constructor sets for a Vx820 in unattended mode without
