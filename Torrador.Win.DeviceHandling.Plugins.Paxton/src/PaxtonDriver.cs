@@ -7,9 +7,6 @@ using IEventView = Paxton.Net2.OemClientLibrary.IEventView;
 
 namespace Torrador.Win.DeviceHandling.Plugins.Paxton
 {
-    // 18/07/11 PX-2011001 
-    // 19/11/12 REL v4.0.0 Add Card Swipe Event and support multiple Paxton Systems
-
     public class PaxtonDriver : IPaxton
     {
         private string _logFile;
@@ -21,14 +18,13 @@ namespace Torrador.Win.DeviceHandling.Plugins.Paxton
         public event PaxtonCardSwippedHandler OnPaxtonCardSwipped;
         #endregion
 
-        // 13/10/11 PX-2011001 Add logging
         public bool Connect(string host, int port, string userName, string password, string logFile)
         {
             _logFile = logFile;
 
             _net2Client = new OemClient(host, port);
 
-            // 12/10/11 PX-2011001 Check connection
+            // Check connection
             if (_net2Client.LastErrorMessage != null)
             {
                 throw new Exception(_net2Client.LastErrorMessage);
@@ -180,7 +176,6 @@ namespace Torrador.Win.DeviceHandling.Plugins.Paxton
         #endregion
 
         #region CleanUp
-        // 18/07/11 PX-2011001
         public void CleanUp()
         {
             AddLog("CleanUp");

@@ -1,6 +1,5 @@
 namespace Torrador.Win.DeviceHandling.Plugins.Paxton
 {
-    // 19/11/12 REL v4.0.0 Create Paxlock interface
     public class PaxtonGate
     {
         /// <summary>

@@ -79,7 +79,7 @@ namespace Torrador.CustomClient.Drivers
 				// QRCodeType values leave the tags in the text, and the linear barcode codes are
 				// never used.
 				if (PrintQRCode){
-					//YAR-10155: Setup QR codes correctly to native bar code printing
+					//Setup QR codes correctly to native bar code printing
 					if (string.Equals(QRCodeType, "Epson", System.StringComparison.CurrentCultureIgnoreCase))
 						processedText = processEpsonQRCode(processedText);
 					else if (string.Equals(QRCodeType, "Star", System.StringComparison.CurrentCultureIgnoreCase))
@@ -109,14 +109,14 @@ namespace Torrador.CustomClient.Drivers
 				// text.
 				if (ReceiptWeightBoldCode == String.Empty)
 				{
-					//YAR-10578:Remove the bold tag test
+					//Remove the bold tag test
 					processedText = processedText.Replace("<WeightBold>", "");
 					processedText = processedText.Replace("</WeightBold>", "");				
 				}	
 				
 				if (ReceiptPrintCentreCode == String.Empty)
 				{
-					//YAR-10578: Remove the centre tag test
+					//Remove the centre tag test
 					processedText = processedText.Replace("<PositionCentred>", "");
 					processedText = processedText.Replace("</PositionCentred>", "");				
 				}				
