@@ -6,10 +6,10 @@ namespace Torrador.Win.DeviceHandling.Plugins.Paxton
         /// Pairs a Torrador gate number with the Paxton door address that produces access events for
         /// it.
         /// </summary>
-        public PaxtonGate(int lId, int tId)
+        public PaxtonGate(int torradorId, int paxtonId)
         {
-            TorradorId = lId;
-            PaxtonId = tId;
+            TorradorId = torradorId;
+            PaxtonId = paxtonId;
         }
 
         public int TorradorId { get; set; }

@@ -190,18 +190,18 @@ namespace Torrador.CustomClient.Drivers
             {
                 _timerCleanup.Enabled = false;
 
-                foreach (DeviceRequestLink empty in _links)
+                foreach (DeviceRequestLink link in _links)
                 {
                     // Guid.Empty marks a link that was already answered or denied.
-                    if (empty.RequestId == Guid.Empty)
+                    if (link.RequestId == Guid.Empty)
                     {
                         continue;
                     }
 
-                    if (empty.ExpiresAt.CompareTo(DateTime.Now.TimeOfDay) < 0)
+                    if (link.ExpiresAt.CompareTo(DateTime.Now.TimeOfDay) < 0)
                     {
-                        SendCardIdentificationResponse(empty.DeviceId, false, TextAccessDenied, false);
-                        empty.RequestId = Guid.Empty;
+                        SendCardIdentificationResponse(link.DeviceId, false, TextAccessDenied, false);
+                        link.RequestId = Guid.Empty;
                     }
                 }
             }

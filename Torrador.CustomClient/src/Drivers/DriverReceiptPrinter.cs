@@ -172,9 +172,9 @@ namespace Torrador.CustomClient.Drivers
 					int end = processedText.IndexOf("</Barcode>");
 					
 					int qrSize = processedText.Substring(start, end-start).Length;
-					//Character expansion codes
-					string CharacterExpand2x2 = "27,97,1"; //Sets model to center position
-                    string CharacterResetExpand = "27,97,0"; //Resets character expansion
+					//Alignment codes
+					string CentreAlign = "27,97,1"; //Sets model to center position
+                    string LeftAlign = "27,97,0"; //Returns to left alignment
 					
 					//Barcode Options
 					 // (1) If the specified module size is less than eight dots, the QR code often cannot be read.
@@ -187,14 +187,14 @@ namespace Torrador.CustomClient.Drivers
 					string BarcodeDataSetup = String.Format("27,29,121,68,49,0,{0},0", qrSize); //Store the data in the symbol storage area
 					string BarcodePrintOut = "27,29,121,80"; //Print the symbol data in the symbol storage area
 					//Let's process our text string and replace the code to look sure that i can convert it over for waxenator readible
-					string StartCode = StringFromAsciiList(CharacterExpand2x2 + "," + BarcodeModelSize + "," + BarcodeErrorCorrection + "," + BarcodeSizeSetup + "," + BarcodeDataSetup);
+					string StartCode = StringFromAsciiList(CentreAlign + "," + BarcodeModelSize + "," + BarcodeErrorCorrection + "," + BarcodeSizeSetup + "," + BarcodeDataSetup);
 					System.Text.RegularExpressions.Regex rx = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("<Barcode>")); //StartCode
 					// A count of 1 replaces only the first tag, so each pass handles one barcode
 					// pair. The loop ends when no opening tag is left.
 					processedText = rx.Replace(processedText, StartCode, 1);
 					
 					System.Text.RegularExpressions.Regex rxz = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("</Barcode>")); //EndCode
-					processedText = rxz.Replace(processedText, StringFromAsciiList(BarcodePrintOut) + NewLineCodeAscii + PrinterInitialize + StringFromAsciiList(CharacterResetExpand), 1);
+					processedText = rxz.Replace(processedText, StringFromAsciiList(BarcodePrintOut) + NewLineCodeAscii + PrinterInitialize + StringFromAsciiList(LeftAlign), 1);
 					
 				}
 			
@@ -218,26 +218,26 @@ namespace Torrador.CustomClient.Drivers
 				// Data length plus 3, split into low and high bytes. For example, 300 data
 				// characters give 303, which is 47 and 1.
 				int qrSize = processedText.Substring(start, end-start).Length + 3;
-				byte qrCodeParamFix = (byte)(qrSize % 256);
-				byte qrCodeParamVar = (byte)(qrSize / 256);
+				byte qrSizeLow = (byte)(qrSize % 256);
+				byte qrSizeHigh = (byte)(qrSize / 256);
 				
 				//Epson QR related Commands 
-				//Character expansion codes
-				byte[] CharacterExpand2x2 = new byte[] { 27, 97, 1 }; //Sets model to center position
-                byte[] CharacterResetExpand = new byte[] { 27, 97, 0 }; //Resets character expansion
+				//Alignment codes
+				byte[] CentreAlign = new byte[] { 27, 97, 1 }; //Sets model to center position
+                byte[] LeftAlign = new byte[] { 27, 97, 0 }; //Returns to left alignment
 				byte[] QRFeedLine = new byte[] { 27, 100, 0 }; //line feed
 				
 				//Barcode Options
 				byte[] BarcodeModelSize = new byte[] {29, 40, 107, 04, 00, 49, 65, 50, 00}; //Model 2 
 				byte[] BarcodeErrorCorrection = new byte[] {29, 40, 107, 3, 00, 49, 69, 48}; //(1) CorrectionLevel [L:48, M:49, Q:50, H:51]
 				byte[] BarcodeSizeSetup = new byte[] {29, 40, 107, 3, 00, 49, 67, 6}; //(2) ModuleSize [3 =< n =< 8]
-				byte[] BarcodeDataSetup = new byte[] {29, 40, 107, qrCodeParamFix, qrCodeParamVar, 49, 80, 48}; //Store the data in the symbol storage area
+				byte[] BarcodeDataSetup = new byte[] {29, 40, 107, qrSizeLow, qrSizeHigh, 49, 80, 48}; //Store the data in the symbol storage area
   				byte[] BarcodePrintOut = new byte[] {29, 40, 107, 3, 00, 49, 81, 48}; //Print the symbol data in the symbol storage area
 					
 					
 				//Let's process our text string and replace the code to look sure that i can convert it over for waxenator readible
 				
-				String StartCode = System.Text.Encoding.Default.GetString(CharacterExpand2x2) +
+				String StartCode = System.Text.Encoding.Default.GetString(CentreAlign) +
 								System.Text.Encoding.Default.GetString(BarcodeModelSize) +
 								System.Text.Encoding.Default.GetString(BarcodeSizeSetup) +
 								System.Text.Encoding.Default.GetString(BarcodeErrorCorrection) +
@@ -249,7 +249,7 @@ namespace Torrador.CustomClient.Drivers
 				processedText = rx.Replace(processedText, StartCode, 1);
 				
 				System.Text.RegularExpressions.Regex rxz = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("</Barcode>")); //EndCode
-				processedText = rxz.Replace(processedText, System.Text.Encoding.Default.GetString(BarcodePrintOut) + System.Text.Encoding.Default.GetString(QRFeedLine) + System.Text.Encoding.Default.GetString(CharacterResetExpand), 1);
+				processedText = rxz.Replace(processedText, System.Text.Encoding.Default.GetString(BarcodePrintOut) + System.Text.Encoding.Default.GetString(QRFeedLine) + System.Text.Encoding.Default.GetString(LeftAlign), 1);
 			
 			}			
 			return processedText;

@@ -49,10 +49,10 @@ namespace Torrador.CustomClient.Drivers
 		{
 			// This placeholder bitmap is always overwritten by the wrapper call or dropped on
 			// error. A null result from the wrapper means the user cancelled.
-			System.Drawing.Image TorradorWIAImageHandlerClassObj = new System.Drawing.Bitmap(width, height);
+			System.Drawing.Image photo = new System.Drawing.Bitmap(width, height);
 			try
 			{				
-				TorradorWIAImageHandlerClassObj = TorradorWiaWrapper.WiaPhoto.RequestPhoto(width, height);
+				photo = TorradorWiaWrapper.WiaPhoto.RequestPhoto(width, height);
 			}
 			catch(Exception ex)
 			{
@@ -61,7 +61,7 @@ namespace Torrador.CustomClient.Drivers
 				return;
 				
 			}
-			if(TorradorWIAImageHandlerClassObj == null)
+			if(photo == null)
 			{
 				if(OnPhotoCancelled != null)
 					OnPhotoCancelled(this, new L.PhotoCancelledEventArgs(this));
@@ -69,7 +69,7 @@ namespace Torrador.CustomClient.Drivers
 			else
 			{
 				if(OnPhotoReceived != null)
-					OnPhotoReceived(this, new L.PhotoReceivedEventArgs(this, TorradorWIAImageHandlerClassObj));
+					OnPhotoReceived(this, new L.PhotoReceivedEventArgs(this, photo));
 			}			
 		}
 		#endregion

@@ -143,18 +143,18 @@ namespace Torrador.CustomClient.Drivers
                 height = img.Height > height ? img.Height : height;
             }
             
-            var drawing = new Bitmap(width, height);
-            using (var panel = Graphics.FromImage(drawing))
+            var merged = new Bitmap(width, height);
+            using (var graphics = Graphics.FromImage(merged))
             {
                 int startPos = 0;
                 foreach(var img in images)
                 {
-                    panel.DrawImage(img, startPos, 0);
+                    graphics.DrawImage(img, startPos, 0);
                     startPos += img.Width;
                 }                
             }
 
-            return drawing;
+            return merged;
         }
 
         private Image ConverToJPG(Bitmap img)

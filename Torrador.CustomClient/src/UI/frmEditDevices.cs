@@ -171,11 +171,11 @@ namespace Torrador.CustomClient.UI
 
         private Device getEnabledDevice(Type t)
         {
-            foreach (Device e  in _enabledDevices)
+            foreach (Device device  in _enabledDevices)
             {
-                if (t.IsAssignableFrom(e.GetType()))
+                if (t.IsAssignableFrom(device.GetType()))
                 {
-                    return e;
+                    return device;
                 }
             }
             return null;

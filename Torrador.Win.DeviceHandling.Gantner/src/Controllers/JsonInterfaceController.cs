@@ -100,16 +100,16 @@ namespace Torrador.Win.DeviceHandling.Gantner.Controllers
 
         private byte[] GetCommandData(string request)
         {
-            var commandString = new List<byte>();
+            var frame = new List<byte>();
             // The start and end bytes are the only delimiters, so line breaks in indented JSON are
             // stripped before framing.
             var removedLineBreaks = request.Replace(Environment.NewLine, string.Empty);
 
-            commandString = new List<byte> { StartOfFrame };
-            commandString.AddRange(Encoding.UTF8.GetBytes(removedLineBreaks));
-            commandString.Add(EndOfFrame);
+            frame = new List<byte> { StartOfFrame };
+            frame.AddRange(Encoding.UTF8.GetBytes(removedLineBreaks));
+            frame.Add(EndOfFrame);
 
-            return commandString.ToArray();
+            return frame.ToArray();
         }
 
         public bool Open(string remoteLocation, int port, byte startOfFrame, byte endOfFrame,

@@ -27,7 +27,7 @@ namespace Torrador.Win.DeviceHandling.Comms
     public partial class VcComSessionCommunicator : CommunicatorBase
     {
         private static readonly object padlock = new Object();
-        private int SLICE_LENGTH;
+        private int _sliceLength;
 
         public override event MessageReceivedHandler OnMessageReceived;
         public override event MessageSentHandler OnMessageSent;
@@ -65,7 +65,7 @@ namespace Torrador.Win.DeviceHandling.Comms
             _retryPaymentMessage = retryPaymentMessage;
 
             _communicatorStatus.ClientProgram = internalName;
-            SLICE_LENGTH = maxMessageSize;
+            _sliceLength = maxMessageSize;
 
             //Initial valid connect to can be set and maintained here until it is updated
             if (!string.IsNullOrEmpty(connectTO))
@@ -106,23 +106,23 @@ namespace Torrador.Win.DeviceHandling.Comms
             string messagestream = Message.Serialize(message);
             try
             {
-                if (SLICE_LENGTH <= 0 || messagestream.Length < SLICE_LENGTH)
+                if (_sliceLength <= 0 || messagestream.Length < _sliceLength)
                 {
                     sendMessageString(messagestream);
                 }
                 else
                 {
                     //crude counting but whatever as we create messages until we get to the end
-                    int expectedMessages = messagestream.Length / SLICE_LENGTH;
-                    if (messagestream.Length % SLICE_LENGTH != 0)
+                    int expectedMessages = messagestream.Length / _sliceLength;
+                    if (messagestream.Length % _sliceLength != 0)
                         ++expectedMessages;
 
                     Guid msgId = Guid.NewGuid();
                     //create the extra messages
                     for (int i = 0; i < expectedMessages; i++)
                     {
-                        int startIndex = i * SLICE_LENGTH;
-                        int sliceLengthActual = SLICE_LENGTH;
+                        int startIndex = i * _sliceLength;
+                        int sliceLengthActual = _sliceLength;
                         if (i == expectedMessages - 1)
                         {
                             sliceLengthActual = messagestream.Length - startIndex;
@@ -201,19 +201,19 @@ namespace Torrador.Win.DeviceHandling.Comms
                         {
                             string wholeMessage = "";
                             List<MessageSlice> cleanupOldSlices = new List<MessageSlice>();
-                            foreach (MessageSlice ms in MessageSliceCache.Instance.Slices)
+                            foreach (MessageSlice slice in MessageSliceCache.Instance.Slices)
                             {
-                                if (ms.Id.Equals(msgSlice.Id))
+                                if (slice.Id.Equals(msgSlice.Id))
                                 {
-                                    string part = ms.Message;
+                                    string part = slice.Message;
                                     wholeMessage = wholeMessage + part;
-                                    cleanupOldSlices.Add(ms);
+                                    cleanupOldSlices.Add(slice);
                                 }
                             }
                             //remove this message compleatly from the cache.
-                            foreach (MessageSlice ms in cleanupOldSlices)
+                            foreach (MessageSlice slice in cleanupOldSlices)
                             {
-                                MessageSliceCache.Instance.Slices.Remove(ms);
+                                MessageSliceCache.Instance.Slices.Remove(slice);
                             }
 
                             data = wholeMessage;

@@ -228,9 +228,9 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
     /// </summary>
     public class GlobalPaymentsUKReportRequest : GlobalPaymentsUKPaymentRequest
     {
-        public GlobalPaymentsUKReportRequest(int terminalId, string command)
+        public GlobalPaymentsUKReportRequest(int ePosNumber, string command)
         {
-            this.EPosNumber = terminalId;
+            this.EPosNumber = ePosNumber;
             this.PrivateData = command;
         }
     }
