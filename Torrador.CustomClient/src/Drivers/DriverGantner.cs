@@ -256,9 +256,9 @@ namespace Torrador.CustomClient.Drivers
             SendCardIdentificationResponse(gateNumber, true, TextExitAllowed, releaseImmediately);
         }
 
-        public override void ProcessGateList(List<GateItem> gts)
+        public override void ProcessGateList(List<GateItem> gates)
         {
-            SetGates(gts);
+            SetGates(gates);
         }
 
         public override bool HasGateNumber(string gateNumber)

@@ -342,17 +342,17 @@ namespace Torrador.CustomClient.Drivers
                 // three parts: merchant name, address line 1 and address line 2. For example,
                 // "Cafe¬1 High St¬Town" gives three parts, and any parts after the third are
                 // ignored.
-                var holder = options.Split('¬');
-                if (holder.Length < 3)
+                var headerParts = options.Split('¬');
+                if (headerParts.Length < 3)
                 {
                     // The raw options string is used as the exception text, so it is shown to the
                     // clerk after the header-missing message.
                     throw new Exception(options);
                 }
 
-                _merchantName = Convert.ToString(holder.GetValue(0));
-                _merchantAddressLine1 = Convert.ToString(holder.GetValue(1));
-                _merchantAddressLine2 = Convert.ToString(holder.GetValue(2));
+                _merchantName = Convert.ToString(headerParts.GetValue(0));
+                _merchantAddressLine1 = Convert.ToString(headerParts.GetValue(1));
+                _merchantAddressLine2 = Convert.ToString(headerParts.GetValue(2));
             }
             catch (Exception ex)
             {
@@ -441,20 +441,20 @@ namespace Torrador.CustomClient.Drivers
                 var orderId = merchantReference;
                 // The "F" format gives two decimal places with a decimal point whatever the
                 // machine's culture. For example, 12.5 becomes "12.50".
-                var amtouncToCharge = amount.ToString("F", System.Globalization.CultureInfo.InvariantCulture);
+                var amountToCharge = amount.ToString("F", System.Globalization.CultureInfo.InvariantCulture);
                 // "M" marks a cardholder-not-present transaction. An empty string means the
                 // cardholder is present.
                 var customerIndicator = cardholderNotPresent ? "M" : "";
 
                 if (!refund)
                 {
-                    _pinpad.Purchase(orderId, amtouncToCharge,
+                    _pinpad.Purchase(orderId, amountToCharge,
                         customerIndicator, "",
                         null, "", "", "", PinPad_TransactionFinished);
                 }
                 else
                 {
-                    _pinpad.IndRefund(orderId, amtouncToCharge,
+                    _pinpad.IndRefund(orderId, amountToCharge,
                         customerIndicator, "",
                         null, "", "", "", PinPad_TransactionFinished);
                 }
@@ -1189,10 +1189,10 @@ namespace Torrador.CustomClient.Drivers
         private void RaiseSavePaymentDataEvent(Nst.TerminalReceipt receipt)
         {
             string serialized = "";
-            XmlSerializer x = new XmlSerializer(receipt.GetType());
+            XmlSerializer serializer = new XmlSerializer(receipt.GetType());
             using (StringWriter textWriter = new StringWriter())
             {
-                x.Serialize(textWriter, receipt);
+                serializer.Serialize(textWriter, receipt);
                 serialized = textWriter.ToString();
             }
 

@@ -156,7 +156,7 @@ namespace Torrador.CustomClient.Drivers
 			}; 
 			// All text is drawn in one call at the configured margins. HasMorePages is never set,
 			// so only one page is printed.
-			pd.PrintPage += (sender1, e1) => e1.Graphics.DrawString(print, new Font("Times New Roman", 12), new SolidBrush(Color.Black), new PointF(MarginLeft, MarginTop));
+			pd.PrintPage += (sender, e) => e.Graphics.DrawString(print, new Font("Times New Roman", 12), new SolidBrush(Color.Black), new PointF(MarginLeft, MarginTop));
 			pd.Print();
 		}
 		private string processStarQRCode(string processedText)
@@ -188,13 +188,13 @@ namespace Torrador.CustomClient.Drivers
 					string BarcodePrintOut = "27,29,121,80"; //Print the symbol data in the symbol storage area
 					//Let's process our text string and replace the code to look sure that i can convert it over for waxenator readible
 					string StartCode = StringFromAsciiList(CentreAlign + "," + BarcodeModelSize + "," + BarcodeErrorCorrection + "," + BarcodeSizeSetup + "," + BarcodeDataSetup);
-					System.Text.RegularExpressions.Regex rx = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("<Barcode>")); //StartCode
+					System.Text.RegularExpressions.Regex startTagRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("<Barcode>")); //StartCode
 					// A count of 1 replaces only the first tag, so each pass handles one barcode
 					// pair. The loop ends when no opening tag is left.
-					processedText = rx.Replace(processedText, StartCode, 1);
+					processedText = startTagRegex.Replace(processedText, StartCode, 1);
 					
-					System.Text.RegularExpressions.Regex rxz = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("</Barcode>")); //EndCode
-					processedText = rxz.Replace(processedText, StringFromAsciiList(BarcodePrintOut) + NewLineCodeAscii + PrinterInitialize + StringFromAsciiList(LeftAlign), 1);
+					System.Text.RegularExpressions.Regex endTagRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("</Barcode>")); //EndCode
+					processedText = endTagRegex.Replace(processedText, StringFromAsciiList(BarcodePrintOut) + NewLineCodeAscii + PrinterInitialize + StringFromAsciiList(LeftAlign), 1);
 					
 				}
 			
@@ -245,11 +245,11 @@ namespace Torrador.CustomClient.Drivers
 				
 				// Command bytes travel as Encoding.Default characters until SendStringToPrinter
 				// encodes the whole text.
-				System.Text.RegularExpressions.Regex rx = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("<Barcode>")); //StartCode
-				processedText = rx.Replace(processedText, StartCode, 1);
+				System.Text.RegularExpressions.Regex startTagRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("<Barcode>")); //StartCode
+				processedText = startTagRegex.Replace(processedText, StartCode, 1);
 				
-				System.Text.RegularExpressions.Regex rxz = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("</Barcode>")); //EndCode
-				processedText = rxz.Replace(processedText, System.Text.Encoding.Default.GetString(BarcodePrintOut) + System.Text.Encoding.Default.GetString(QRFeedLine) + System.Text.Encoding.Default.GetString(LeftAlign), 1);
+				System.Text.RegularExpressions.Regex endTagRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape("</Barcode>")); //EndCode
+				processedText = endTagRegex.Replace(processedText, System.Text.Encoding.Default.GetString(BarcodePrintOut) + System.Text.Encoding.Default.GetString(QRFeedLine) + System.Text.Encoding.Default.GetString(LeftAlign), 1);
 			
 			}			
 			return processedText;

@@ -167,10 +167,10 @@ namespace Torrador.CustomClient.Drivers {
         public NoireCardPaymentResponse CollectPayment(NoireCardPaymentRequest request)
         {
             string url = string.Format("http://{0}/cgi-bin/cardpayment", this.Noire.TerminalIpAddress);
-            string pdreq = NoireCardPaymentRequest.ToXml(request);
+            string requestXml = NoireCardPaymentRequest.ToXml(request);
 
-            AddLog(">> POST - " + pdreq.ToString());
-            string res = Post(url, pdreq, this.Noire.Timeout * 1000);
+            AddLog(">> POST - " + requestXml.ToString());
+            string res = Post(url, requestXml, this.Noire.Timeout * 1000);
             AddLog(">> RESULT - " + res.ToString());
 
             NoireCardPaymentResponse pdres = NoireCardPaymentResponse.FromXml(res);

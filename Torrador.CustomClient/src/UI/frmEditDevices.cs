@@ -139,22 +139,22 @@ namespace Torrador.CustomClient.UI
             int listBoxIndex = -1;
             for (int index = 0; index < listBox1.Items.Count; index++)
             {
-                object temp = listBox1.Items[index];
-                if (temp is DeviceData)
+                object item = listBox1.Items[index];
+                if (item is DeviceData)
                 {
-                    DeviceData temp1 = temp as DeviceData;
+                    DeviceData deviceData = item as DeviceData;
 
-                    if (temp1.DeviceType == data.DeviceType)
+                    if (deviceData.DeviceType == data.DeviceType)
                     {
-                        if (data.Enabled && temp1.Enabled)
+                        if (data.Enabled && deviceData.Enabled)
                         {
-                            if(data.Device.DeviceId == temp1.Device.DeviceId)
+                            if(data.Device.DeviceId == deviceData.Device.DeviceId)
                             {
                                 listBoxIndex = index;
                                 break;
                             }
                         }
-                        else if (!data.Enabled && !temp1.Enabled)
+                        else if (!data.Enabled && !deviceData.Enabled)
                         {
                             listBoxIndex = index;
                             break;
