@@ -45,9 +45,7 @@ namespace Torrador.CustomClient.Drivers
 
     public override string GetDeviceDetails()
     {
-      int index = VideoDeviceNumber;
-
-      return "DirectShow " + index.ToString();
+      return "DirectShow " + VideoDeviceNumber.ToString();
     }
 
     #endregion

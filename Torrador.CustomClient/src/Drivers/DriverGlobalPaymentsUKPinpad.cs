@@ -252,7 +252,7 @@ namespace Torrador.CustomClient.Drivers
             responseAsXml.XmlResolver = null;
             responseAsXml.LoadXml(response.Receipt.RawMessage);
             responseAsXml.DocumentElement.SetAttribute("reversed", Convert.ToString(isRecovered));
-            RaiseSavePaymentDataEvent(tranDate, transactionNumber, merchantReference, isApproved, amount, Convert.ToString(authCode) ?? string.Empty, responseAsXml.OuterXml , transactionType, false, transactionNumber, terminalId);                        
+            RaiseSavePaymentDataEvent(tranDate, transactionNumber, merchantReference, isApproved, amount, authCode ?? string.Empty, responseAsXml.OuterXml , transactionType, false, transactionNumber, terminalId);                        
         }
 
         void _frmGlobalPaymentsUK_OnReceiptReady(object sender, GlobalPaymentsUKReceiptReadyEventArgs e)

@@ -483,7 +483,7 @@ namespace Torrador.CustomClient.Drivers
             // from the terminal response.
             decimal amount = response.Amount; DateTime tranDate = DateTime.Now; string terminalId = response.TerminalId; string cardType = response.IssuerName;
             string authCode = response.AuthorizationCode; string transactionType = response.TransactionType; string cardNo = response.Pan; string verificationMethod = response.VerificationMethod;
-            bool isApproved = response.SuccessfullPayment; string transactionId = Convert.ToString(response.TransactionNumber); string captureMethod = response.CaptureMethod; string RTMessage = response.ErrorMessage; string merchantReference = response.TorradorReference;
+            bool isApproved = response.SuccessfullPayment; string transactionId = response.TransactionNumber; string captureMethod = response.CaptureMethod; string RTMessage = response.ErrorMessage; string merchantReference = response.TorradorReference;
             string expirydate = response.ExpiryDate; string tokenId = response.TokenId;
             int responseCode = response.ResponseCode;
             // Registrations return early, so OnSavePaymentData is raised only for payments and

@@ -213,7 +213,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnPaymentProcessed != null)
             {
-                var evt = new PaymentProcessedEventArgs(this as Device, amount, 0, 0, "", "", "", tranDate, "", terminalId, cardType, 0, "", authCode, "", captureMethod);
+                var evt = new PaymentProcessedEventArgs(this, amount, 0, 0, "", "", "", tranDate, "", terminalId, cardType, 0, "", authCode, "", captureMethod);
                 OnPaymentProcessed(this, evt);
                 AddLog(">> Raised Payment Processed Event");
             }
@@ -224,7 +224,7 @@ namespace Torrador.CustomClient.Drivers
             if (OnPaymentRefused != null)
             {
                 // The refusal text has the form "<responseCode>: <errorMessage>".
-                var evt = new PaymentRefusedEventArgs(this as Device, OciusTransactionResult.Declined, amount, 0, 0, "", "", "", tranDate, "", terminalId, cardType, 0, "", authCode, "", cardType, responseCode + ": " + errorMessage);
+                var evt = new PaymentRefusedEventArgs(this, OciusTransactionResult.Declined, amount, 0, 0, "", "", "", tranDate, "", terminalId, cardType, 0, "", authCode, "", cardType, responseCode + ": " + errorMessage);
                 OnPaymentRefused(this, evt);
                 AddLog(">> Raised Payment Refused Event");
             }
@@ -234,7 +234,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnPaymentError != null)
             {
-                var evt = new PaymentErrorEventArgs(this as Device, message);
+                var evt = new PaymentErrorEventArgs(this, message);
                 OnPaymentError(this, evt);
                 AddLog(">> Raised Payment Error Event:" + message);
             }
@@ -244,7 +244,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnPaymentCancelled != null)
             {
-                var evt = new PaymentCancelledEventArgs(this as Device, message);
+                var evt = new PaymentCancelledEventArgs(this, message);
                 OnPaymentCancelled(this, evt);
                 AddLog(">> Raised Payment Cancelled Event:" + message);
             }
@@ -258,7 +258,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnSavePaymentData != null)
             {
-                OnSavePaymentData(this, new SavePaymentDataEventArgs(this as Device, data, tranDate, transactionId, "", isApproved, amount, authCode, tranType, isPending, merchantRef, terminalId));
+                OnSavePaymentData(this, new SavePaymentDataEventArgs(this, data, tranDate, transactionId, "", isApproved, amount, authCode, tranType, isPending, merchantRef, terminalId));
             }
         }
 
@@ -266,7 +266,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnTokenRefused != null)
             {
-                var evt = new TokenRefusedEventArgs(this as Device, OciusTransactionResult.Declined, "", "", "", "", tranDate, "", terminalId, cardType, 0, "", "", "", captureMethod, responseCode + ": " + errorMessage);
+                var evt = new TokenRefusedEventArgs(this, OciusTransactionResult.Declined, "", "", "", "", tranDate, "", terminalId, cardType, 0, "", "", "", captureMethod, responseCode + ": " + errorMessage);
                 OnTokenRefused(this, evt);
                 AddLog(">> Raised Token Refused Event");
             }
@@ -276,7 +276,7 @@ namespace Torrador.CustomClient.Drivers
         {
             if (OnTokenGenerated != null)
             {
-                OnTokenGenerated(this, new TokenGeneratedEventArgs(this as Device, cardNumber, expiryDate, "", "", tranDate, merchantNumber, terminalId, schemeName, 0, "", authorisationCode, "", captureMethod, tokenId));
+                OnTokenGenerated(this, new TokenGeneratedEventArgs(this, cardNumber, expiryDate, "", "", tranDate, merchantNumber, terminalId, schemeName, 0, "", authorisationCode, "", captureMethod, tokenId));
                 AddLog(">> Raised Token Generated Event");
             }
         }

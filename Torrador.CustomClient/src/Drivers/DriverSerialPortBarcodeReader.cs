@@ -171,10 +171,10 @@ namespace Torrador.CustomClient.Drivers
 			string[] dataSplit = data.Split(new string[] { this.ScannerNumberSeparator }, StringSplitOptions.None);
 			
 			if (dataSplit.GetLength(0) > 0 )
-				barcode = Convert.ToString(dataSplit[0].ToString());
+				barcode = dataSplit[0];
 				
 			if (dataSplit.GetLength(0) > 1 )
-				scannerNumber = Convert.ToString(dataSplit[1].ToString());
+				scannerNumber = dataSplit[1];
 				
 			return barcode;
 		}

@@ -72,8 +72,7 @@ namespace Torrador.CustomClient.Drivers
         /// </summary>
         public override string GetDeviceDetails()
         {
-            int index = VfwDeviceNumber;
-            return AVICapture.GetInstalledDrivers()[index].DriverName;
+            return AVICapture.GetInstalledDrivers()[VfwDeviceNumber].DriverName;
         }
 
         /// <summary>

@@ -173,8 +173,7 @@ namespace Torrador.CustomClient.Drivers {
             string res = Post(url, requestXml, this.Noire.Timeout * 1000);
             AddLog(">> RESULT - " + res.ToString());
 
-            NoireCardPaymentResponse pdres = NoireCardPaymentResponse.FromXml(res);
-            return pdres;
+            return NoireCardPaymentResponse.FromXml(res);
         }
 
         /// <summary>

@@ -704,18 +704,14 @@ namespace Torrador.CustomClient.Drivers
         //*********************************
         public string BuildLoginCmd(L2LoginCmd login)
         {
-            var output = string.Empty;
             // The field order is command, user, PIN, options. MaskForLog relies on the PIN being
             // the third field.
-            output = login.loginCmd + SEP + login.userId + SEP + login.PIN + SEP + login.options + Environment.NewLine;
-            return output;
+            return login.loginCmd + SEP + login.userId + SEP + login.PIN + SEP + login.options + Environment.NewLine;
         }
 
         public string BuildLogoutCmd()
         {
-            var output = string.Empty;
-            output = "O,0" + Environment.NewLine;
-            return output;
+            return "O,0" + Environment.NewLine;
         }
 
         /// <summary>

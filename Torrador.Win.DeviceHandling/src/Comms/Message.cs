@@ -120,8 +120,7 @@ namespace Torrador.Win.DeviceHandling.Comms
 		public static Message Copy(Message msg)
 		{
 			string s = Serialize(msg);
-			Message msg2 = Deserialize(s);
-			return msg2;
+			return Deserialize(s);
 		}
 	}
 

@@ -205,8 +205,7 @@ namespace Torrador.Win.DeviceHandling.Comms
                             {
                                 if (slice.Id.Equals(msgSlice.Id))
                                 {
-                                    string part = slice.Message;
-                                    wholeMessage = wholeMessage + part;
+                                    wholeMessage = wholeMessage + slice.Message;
                                     cleanupOldSlices.Add(slice);
                                 }
                             }
