@@ -136,16 +136,14 @@ namespace Torrador.Win.DeviceHandling.Gantner.Controllers
                 while (_datagramReceived.Contains(EndOfFrame) && _datagramReceived.Contains(StartOfFrame)
                        || EndOfFrame == 0 && StartOfFrame == 0 && _datagramReceived.Count > 0)
                 {
-                    var response = Encoding.UTF8.GetString(_datagramReceived.ToArray());
-
-                    // Casting the byte to char matches only for single-byte UTF-8 values. These
-                    // indexes count characters; the bytes to discard are counted further down.
-                    var responseBeginning = StartOfFrame == 0 ? 0 : response.IndexOf((char) StartOfFrame) + 1;
-                    var responseEnd = EndOfFrame == 0 ? response.Length : response.IndexOf((char) EndOfFrame, responseBeginning);
+                    // The frame bytes are found among the bytes, so multi-byte UTF-8 text does not
+                    // shift them, and only the frame between them is decoded.
+                    var responseBeginning = StartOfFrame == 0 ? 0 : _datagramReceived.IndexOf(StartOfFrame) + 1;
+                    var responseEnd = EndOfFrame == 0 ? _datagramReceived.Count : _datagramReceived.IndexOf(EndOfFrame, responseBeginning);
 
                     // If the end byte only appears before the start byte, IndexOf returns -1 and
-                    // Substring throws; the catch below reports it as a ClientError.
-                    response = response.Substring(responseBeginning, responseEnd - responseBeginning);
+                    // GetString throws; the catch below reports it as a ClientError.
+                    var response = Encoding.UTF8.GetString(_datagramReceived.ToArray(), responseBeginning, responseEnd - responseBeginning);
                     // A "*ziped*" prefix marks a Base64 gzip payload, and the 7 skipped characters
                     // are exactly that prefix.
                     if (response.StartsWith("*ziped*"))
@@ -158,10 +156,7 @@ namespace Torrador.Win.DeviceHandling.Gantner.Controllers
 
                     // Discards everything up to and including the end byte, so any bytes before
                     // the start byte are dropped with the frame.
-                    var frameEndByte = EndOfFrame == 0
-                        ? _datagramReceived.Count - 1
-                        : _datagramReceived.IndexOf(EndOfFrame, StartOfFrame == 0 ? 0 : _datagramReceived.IndexOf(StartOfFrame) + 1);
-                    _datagramReceived = Utils.Skip(_datagramReceived, frameEndByte + 1);
+                    _datagramReceived = Utils.Skip(_datagramReceived, responseEnd + 1);
                 }
             }
             catch (Exception e)
