@@ -2596,267 +2596,263 @@ namespace DALTATO.OciusCtrl
                         // without raising an event.
                         if (state.sb.ToString().Replace("\r\n", "").Length > 1)//ignore blank messages caused by console screen message blanking
                         {
-                            // This threshold is tested on the size of the whole buffered reply.
-                            if (state.sb.Length > 3)
+                            TRecordResponse txnStatus = Ocius.BuildTxnResponse(state.sb.ToString());
+                            log.Debug("TxnStatus - " + state.sb.ToString());
+                            switch (txnStatus.Result)
                             {
-                                TRecordResponse txnStatus = Ocius.BuildTxnResponse(state.sb.ToString());
-                                log.Debug("TxnStatus - " + state.sb.ToString());
-                                switch (txnStatus.Result)
-                                {
-                                    case TxnResponseCodes.PedUserAlreadyLoggedIn:
+                                case TxnResponseCodes.PedUserAlreadyLoggedIn:
+                                    MessageReceived?.Invoke(new StatusMessageArgs
+                                    {
+                                        StatusCode = StatusCodes.PedUserAlreadyLoggedIn,
+                                        Parameters = state.sb.ToString(),
+                                        StatusDescription = "Ped User Already Logged In"
+                                    });
+                                    break;
+                                case TxnResponseCodes.PedUserNotLoggedIn:
+                                    MessageReceived?.Invoke(new StatusMessageArgs
+                                    {
+                                        StatusCode = StatusCodes.PedUserNotLoggedIn,
+                                        Parameters = state.sb.ToString(),
+                                        StatusDescription = "Ped User Not Logged In"
+                                    });
+                                    // In unattended mode the stored credentials are used
+                                    // to log back in. A successful login then resends the
+                                    // sale still held in currentRecord.
+                                    if (UnattendedMode == true)
+                                    { Login(true, PedUserID, PedUserPIN); }
+                                    break;
+                                case TxnResponseCodes.ReprintReportFailed:
+                                    MessageReceived?.Invoke(new StatusMessageArgs
+                                    {
+                                        StatusCode = StatusCodes.RePrintFailed,
+                                        Parameters = state.sb.ToString(),
+                                        StatusDescription = "Receipt Reprint Failed"
+                                    });
+                                    break;
+                                case TxnResponseCodes.CardSchemeNotRecognised:
+                                    MessageReceived?.Invoke(new StatusMessageArgs
+                                    {
+                                        StatusCode = StatusCodes.CardSchemeNotRecognised,
+                                        Parameters = state.sb.ToString(),
+                                        StatusDescription = "Card Scheme Not Recognised"
+                                    });
+                                    break;
+                                case TxnResponseCodes.EFTNotConfigured:
+                                    MessageReceived?.Invoke(new StatusMessageArgs
+                                    {
+                                        StatusCode = StatusCodes.EFTNotConfigured,
+                                        Parameters = state.sb.ToString(),
+                                        StatusDescription = "EFT Not Configured"
+                                    });
+                                    break;
+                                case TxnResponseCodes.UnspecifiedError2:
+                                    MessageReceived?.Invoke(new StatusMessageArgs
+                                    {
+                                        StatusCode = StatusCodes.ServiceNotAllowed,
+                                        Parameters = state.sb.ToString(),
+                                        StatusDescription = "Service Not Allowed"
+                                    });
+                                    break;
+                                case TxnResponseCodes.CancelledTxn:
+                                    // TerminateLoop "1" marks the final reply. Earlier
+                                    // replies with the same code raise nothing.
+                                    if (txnStatus.TerminateLoop == "1")
+                                    {
+                                        currentRecord = null;
                                         MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            StatusCode = StatusCodes.PedUserAlreadyLoggedIn,
+                                            StatusCode = StatusCodes.TransactionCancelled,
+                                            ScreenMessage = txnStatus.CustomerVerificationMethod,
                                             Parameters = state.sb.ToString(),
-                                            StatusDescription = "Ped User Already Logged In"
+                                            StatusDescription = "Transaction Cancelled"
                                         });
-                                        break;
-                                    case TxnResponseCodes.PedUserNotLoggedIn:
+                                    }
+                                    break;
+                                case TxnResponseCodes.TimeoutWaitingForCard:
+                                    MessageReceived?.Invoke(new StatusMessageArgs
+                                    {
+                                        StatusCode = StatusCodes.TimeoutWaitingForCard,
+                                        Parameters = state.sb.ToString(),
+                                        StatusDescription = "Timeout Waiting For Card"
+                                    });
+                                    break;
+                                case TxnResponseCodes.Completed:
+                                    // Completed covers logins, logouts, reprints and
+                                    // offline uploads as well as sales. They are told
+                                    // apart only by the text at index 17. Anything that
+                                    // matches none of the texts counts as a payment.
+                                    if (txnStatus.CustomerVerificationMethod.Contains("Logout Successful"))
+                                    {
                                         MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            StatusCode = StatusCodes.PedUserNotLoggedIn,
-                                            Parameters = state.sb.ToString(),
-                                            StatusDescription = "Ped User Not Logged In"
+                                            StatusCode = StatusCodes.LogoutSuccess,
+                                            StatusDescription = "Logout Success"
                                         });
-                                        // In unattended mode the stored credentials are used
-                                        // to log back in. A successful login then resends the
-                                        // sale still held in currentRecord.
-                                        if (UnattendedMode == true)
-                                        { Login(true, PedUserID, PedUserPIN); }
-                                        break;
-                                    case TxnResponseCodes.ReprintReportFailed:
+                                    }
+                                    else if (txnStatus.CustomerVerificationMethod.Contains("Login Successful"))
+                                    {
                                         MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            StatusCode = StatusCodes.RePrintFailed,
-                                            Parameters = state.sb.ToString(),
-                                            StatusDescription = "Receipt Reprint Failed"
+                                            StatusCode = StatusCodes.LoginSuccess,
+                                            StatusDescription = "Login Success"
                                         });
-                                        break;
-                                    case TxnResponseCodes.CardSchemeNotRecognised:
-                                        MessageReceived?.Invoke(new StatusMessageArgs
+                                        if (currentRecord != null)
                                         {
-                                            StatusCode = StatusCodes.CardSchemeNotRecognised,
-                                            Parameters = state.sb.ToString(),
-                                            StatusDescription = "Card Scheme Not Recognised"
-                                        });
-                                        break;
-                                    case TxnResponseCodes.EFTNotConfigured:
-                                        MessageReceived?.Invoke(new StatusMessageArgs
-                                        {
-                                            StatusCode = StatusCodes.EFTNotConfigured,
-                                            Parameters = state.sb.ToString(),
-                                            StatusDescription = "EFT Not Configured"
-                                        });
-                                        break;
-                                    case TxnResponseCodes.UnspecifiedError2:
-                                        MessageReceived?.Invoke(new StatusMessageArgs
-                                        {
-                                            StatusCode = StatusCodes.ServiceNotAllowed,
-                                            Parameters = state.sb.ToString(),
-                                            StatusDescription = "Service Not Allowed"
-                                        });
-                                        break;
-                                    case TxnResponseCodes.CancelledTxn:
-                                        // TerminateLoop "1" marks the final reply. Earlier
-                                        // replies with the same code raise nothing.
-                                        if (txnStatus.TerminateLoop == "1")
-                                        {
-                                            currentRecord = null;
-                                            MessageReceived?.Invoke(new StatusMessageArgs
-                                            {
-                                                StatusCode = StatusCodes.TransactionCancelled,
-                                                ScreenMessage = txnStatus.CustomerVerificationMethod,
-                                                Parameters = state.sb.ToString(),
-                                                StatusDescription = "Transaction Cancelled"
-                                            });
+                                            // This pause follows the login reply. SendTxnRecord
+                                            // then opens a new connection for the held sale.
+                                            Thread.Sleep(250);
+                                            SendTxnRecord(currentRecord.TxnValue, currentRecord.TxnReference, currentRecord.AccoundID);
                                         }
-                                        break;
-                                    case TxnResponseCodes.TimeoutWaitingForCard:
+                                    }
+                                    else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("complete"))
+                                    {
                                         MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            StatusCode = StatusCodes.TimeoutWaitingForCard,
+                                            StatusCode = StatusCodes.ReprintSuccess,
                                             Parameters = state.sb.ToString(),
-                                            StatusDescription = "Timeout Waiting For Card"
+                                            StatusDescription = "Receipt Reprint Succesfull"
                                         });
-                                        break;
-                                    case TxnResponseCodes.Completed:
-                                        // Completed covers logins, logouts, reprints and
-                                        // offline uploads as well as sales. They are told
-                                        // apart only by the text at index 17. Anything that
-                                        // matches none of the texts counts as a payment.
-                                        if (txnStatus.CustomerVerificationMethod.Contains("Logout Successful"))
+                                    }
+                                    else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("offline upload succesfull"))
+                                    {
+                                        MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            MessageReceived?.Invoke(new StatusMessageArgs
-                                            {
-                                                StatusCode = StatusCodes.LogoutSuccess,
-                                                StatusDescription = "Logout Success"
-                                            });
-                                        }
-                                        else if (txnStatus.CustomerVerificationMethod.Contains("Login Successful"))
+                                            StatusCode = StatusCodes.OfflineUploadSuccess,
+                                            Parameters = state.sb.ToString(),
+                                            StatusDescription = "Offline Txn Upload Success"
+                                        });
+                                    }
+                                    else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("offline upload failed"))
+                                    {
+                                        MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            MessageReceived?.Invoke(new StatusMessageArgs
+                                            StatusCode = StatusCodes.OfflineUploadFailed,
+                                            Parameters = state.sb.ToString(),
+                                            StatusDescription = "Offline Txn Upload Failed"
+                                        });
+                                    }
+                                    else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("no offline txns"))
+                                    {
+                                        MessageReceived?.Invoke(new StatusMessageArgs
+                                        {
+                                            StatusCode = StatusCodes.NoOfflineTxns,
+                                            Parameters = state.sb.ToString(),
+                                            StatusDescription = "No Offline Txns"
+                                        });
+                                    }
+                                    else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("receipt reprinted"))
+                                    {
+                                        try
+                                        {
+                                            // This reply is the only path where a reprint is
+                                            // printed locally. It uses the Vx820 receipt file,
+                                            // and BuildReceiptData returns null for UX here
+                                            // because no voucher is passed.
+                                            int printerStatus = CheckPrinterStatus();
+                                            if (printerStatus == (int)PrinterStatus.Ready)
                                             {
-                                                StatusCode = StatusCodes.LoginSuccess,
-                                                StatusDescription = "Login Success"
-                                            });
-                                            if (currentRecord != null)
-                                            {
-                                                // This pause follows the login reply. SendTxnRecord
-                                                // then opens a new connection for the held sale.
-                                                Thread.Sleep(250);
-                                                SendTxnRecord(currentRecord.TxnValue, currentRecord.TxnReference, currentRecord.AccoundID);
+                                                //print receipt
+                                                if (!PrintReceipt(this.BuildReceiptData(CurrentDevice)))
+                                                    MessageReceived?.Invoke(new StatusMessageArgs { StatusCode = StatusCodes.PrinterError, StatusDescription = "Error with the receipt data" });
                                             }
-                                        }
-                                        else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("complete"))
-                                        {
+                                            else
+                                            {
+                                                //event the printer error
+                                                string printerError = string.Empty;
+                                                switch (printerStatus)
+                                                {
+                                                    case (int)PrinterStatus.Offline:
+                                                        printerError = "Printer is offline";
+                                                        break;
+                                                    case (int)PrinterStatus.DoorOpen:
+                                                        printerError = "Printer door is open";
+                                                        break;
+                                                    case (int)PrinterStatus.InError:
+                                                        printerError = "Printer is in error";
+                                                        break;
+                                                    case (int)PrinterStatus.Jammed:
+                                                        printerError = "Printer is jammed";
+                                                        break;
+                                                    case (int)PrinterStatus.NotAvailable:
+                                                        printerError = "Printer is not available";
+                                                        break;
+                                                    case (int)PrinterStatus.OutOfPaper:
+                                                        printerError = "Printer is out of paper";
+                                                        break;
+                                                    default:
+                                                        printerError = "Unknown Printer Error";
+                                                        break;
+                                                }
+                                                MessageReceived?.Invoke(new StatusMessageArgs { StatusCode = StatusCodes.PrinterError, StatusDescription = printerError });
+                                            }
+                                            // ReprintSuccess is raised after either branch,
+                                            // including after a PrinterError.
                                             MessageReceived?.Invoke(new StatusMessageArgs
                                             {
                                                 StatusCode = StatusCodes.ReprintSuccess,
-                                                Parameters = state.sb.ToString(),
-                                                StatusDescription = "Receipt Reprint Succesfull"
+                                                StatusDescription = "Receipt Reprinted Successfully"
                                             });
                                         }
-                                        else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("offline upload succesfull"))
+                                        catch (Exception ex)
                                         {
-                                            MessageReceived?.Invoke(new StatusMessageArgs
-                                            {
-                                                StatusCode = StatusCodes.OfflineUploadSuccess,
-                                                Parameters = state.sb.ToString(),
-                                                StatusDescription = "Offline Txn Upload Success"
-                                            });
+                                            MessageReceived?.Invoke(new StatusMessageArgs { StatusCode = StatusCodes.PrinterError, StatusDescription = ex.Message });
                                         }
-                                        else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("offline upload failed"))
-                                        {
-                                            MessageReceived?.Invoke(new StatusMessageArgs
-                                            {
-                                                StatusCode = StatusCodes.OfflineUploadFailed,
-                                                Parameters = state.sb.ToString(),
-                                                StatusDescription = "Offline Txn Upload Failed"
-                                            });
-                                        }
-                                        else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("no offline txns"))
-                                        {
-                                            MessageReceived?.Invoke(new StatusMessageArgs
-                                            {
-                                                StatusCode = StatusCodes.NoOfflineTxns,
-                                                Parameters = state.sb.ToString(),
-                                                StatusDescription = "No Offline Txns"
-                                            });
-                                        }
-                                        else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("receipt reprinted"))
-                                        {
-                                            try
-                                            {
-                                                // This reply is the only path where a reprint is
-                                                // printed locally. It uses the Vx820 receipt file,
-                                                // and BuildReceiptData returns null for UX here
-                                                // because no voucher is passed.
-                                                int printerStatus = CheckPrinterStatus();
-                                                if (printerStatus == (int)PrinterStatus.Ready)
-                                                {
-                                                    //print receipt
-                                                    if (!PrintReceipt(this.BuildReceiptData(CurrentDevice)))
-                                                        MessageReceived?.Invoke(new StatusMessageArgs { StatusCode = StatusCodes.PrinterError, StatusDescription = "Error with the receipt data" });
-                                                }
-                                                else
-                                                {
-                                                    //event the printer error
-                                                    string printerError = string.Empty;
-                                                    switch (printerStatus)
-                                                    {
-                                                        case (int)PrinterStatus.Offline:
-                                                            printerError = "Printer is offline";
-                                                            break;
-                                                        case (int)PrinterStatus.DoorOpen:
-                                                            printerError = "Printer door is open";
-                                                            break;
-                                                        case (int)PrinterStatus.InError:
-                                                            printerError = "Printer is in error";
-                                                            break;
-                                                        case (int)PrinterStatus.Jammed:
-                                                            printerError = "Printer is jammed";
-                                                            break;
-                                                        case (int)PrinterStatus.NotAvailable:
-                                                            printerError = "Printer is not available";
-                                                            break;
-                                                        case (int)PrinterStatus.OutOfPaper:
-                                                            printerError = "Printer is out of paper";
-                                                            break;
-                                                        default:
-                                                            printerError = "Unknown Printer Error";
-                                                            break;
-                                                    }
-                                                    MessageReceived?.Invoke(new StatusMessageArgs { StatusCode = StatusCodes.PrinterError, StatusDescription = printerError });
-                                                }
-                                                // ReprintSuccess is raised after either branch,
-                                                // including after a PrinterError.
-                                                MessageReceived?.Invoke(new StatusMessageArgs
-                                                {
-                                                    StatusCode = StatusCodes.ReprintSuccess,
-                                                    StatusDescription = "Receipt Reprinted Successfully"
-                                                });
-                                            }
-                                            catch (Exception ex)
-                                            {
-                                                MessageReceived?.Invoke(new StatusMessageArgs { StatusCode = StatusCodes.PrinterError, StatusDescription = ex.Message });
-                                            }
-                                        }
-                                        else
-                                        {
-                                            // Only the final Completed reply, with TerminateLoop
-                                            // "1", reports success and clears the held record.
-                                            if (txnStatus.TerminateLoop == "1")
-                                            {
-                                                authorised = false;
-                                                currentRecord = null;
-                                                MessageReceived?.Invoke(new StatusMessageArgs
-                                                {
-                                                    StatusCode = StatusCodes.SuccesfullPayment,
-                                                    Parameters = state.sb.ToString(),
-                                                    StatusDescription = "Succesfull Payment"
-                                                });
-                                            }
-                                        }
-                                        break;
-                                    case TxnResponseCodes.Declined:
+                                    }
+                                    else
+                                    {
+                                        // Only the final Completed reply, with TerminateLoop
+                                        // "1", reports success and clears the held record.
                                         if (txnStatus.TerminateLoop == "1")
                                         {
+                                            authorised = false;
                                             currentRecord = null;
                                             MessageReceived?.Invoke(new StatusMessageArgs
                                             {
-                                                StatusCode = StatusCodes.UnsuccesfullPayment,
+                                                StatusCode = StatusCodes.SuccesfullPayment,
                                                 Parameters = state.sb.ToString(),
-                                                StatusDescription = "Unsuccesfull Payment"
+                                                StatusDescription = "Succesfull Payment"
                                             });
                                         }
-                                        break;
-                                    case TxnResponseCodes.Authorised:
-                                        // An Authorised reply with TerminateLoop "0" is not
-                                        // final. It clears currentRecord so that a later login
-                                        // does not resend a sale that has already been
-                                        // authorised.
-                                        if (txnStatus.TerminateLoop == "0")
+                                    }
+                                    break;
+                                case TxnResponseCodes.Declined:
+                                    if (txnStatus.TerminateLoop == "1")
+                                    {
+                                        currentRecord = null;
+                                        MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            currentRecord = null;
-                                            authorised = true;
-                                        }
-                                        break;
-                                    case TxnResponseCodes.Rejected:
-                                        if (txnStatus.TerminateLoop == "1")
+                                            StatusCode = StatusCodes.UnsuccesfullPayment,
+                                            Parameters = state.sb.ToString(),
+                                            StatusDescription = "Unsuccesfull Payment"
+                                        });
+                                    }
+                                    break;
+                                case TxnResponseCodes.Authorised:
+                                    // An Authorised reply with TerminateLoop "0" is not
+                                    // final. It clears currentRecord so that a later login
+                                    // does not resend a sale that has already been
+                                    // authorised.
+                                    if (txnStatus.TerminateLoop == "0")
+                                    {
+                                        currentRecord = null;
+                                        authorised = true;
+                                    }
+                                    break;
+                                case TxnResponseCodes.Rejected:
+                                    if (txnStatus.TerminateLoop == "1")
+                                    {
+                                        currentRecord = null;
+                                        MessageReceived?.Invoke(new StatusMessageArgs
                                         {
-                                            currentRecord = null;
-                                            MessageReceived?.Invoke(new StatusMessageArgs
-                                            {
-                                                StatusCode = StatusCodes.UnsuccesfullPayment,
-                                                Parameters = state.sb.ToString(),
-                                                StatusDescription = "Unsuccesfull Payment"
-                                            });
-                                        }
-                                        break;
+                                            StatusCode = StatusCodes.UnsuccesfullPayment,
+                                            Parameters = state.sb.ToString(),
+                                            StatusDescription = "Unsuccesfull Payment"
+                                        });
+                                    }
+                                    break;
 
-                                    default:
-                                        break;
-                                }
+                                default:
+                                    break;
                             }
                         }
                         // The buffer is cleared only after a complete reply has been handled.
