@@ -100,12 +100,11 @@ namespace Torrador.Win.DeviceHandling.Gantner.Controllers
 
         private byte[] GetCommandData(string request)
         {
-            var frame = new List<byte>();
             // The start and end bytes are the only delimiters, so line breaks in indented JSON are
             // stripped before framing.
             var removedLineBreaks = request.Replace(Environment.NewLine, string.Empty);
 
-            frame = new List<byte> { StartOfFrame };
+            var frame = new List<byte> { StartOfFrame };
             frame.AddRange(Encoding.UTF8.GetBytes(removedLineBreaks));
             frame.Add(EndOfFrame);
 
