@@ -215,8 +215,11 @@ namespace Tests
                 ctl.WaitUntilIdle();
                 ctl.Clear();
                 server.HoldCard = true;
-                Assert.True(ctl.Ocius.SendTxnRecord("3", "W2", "A1"));
+                // A refund asked of the plug-in goes out as one, through the control it would have built.
+                plugin.GetType().GetField("_ociusCtrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plugin, ctl.Ocius);
+                plugin.CollectPayment("A1", "W2", 3m, true);
                 ctl.WaitFor(Ocius.StatusCodes.AwaitingCard);
+                Assert.Equal("02", server.Requests.Last(r => r.StartsWith("T,")).Split(',')[2]);
                 server.CancelOnTerminal();
                 ctl.WaitFor(Ocius.StatusCodes.TransactionCancelled);
             }

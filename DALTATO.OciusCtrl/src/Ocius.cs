@@ -1182,7 +1182,7 @@ namespace DALTATO.OciusCtrl
             }
         }
 
-        public bool SendTxnRecord(string txnAmount, string txnRef, string accountId)
+        public bool SendTxnRecord(string txnAmount, string txnRef, string accountId, int transType = TxnTypes.purchase)
         {
             log.Info("Entered SendTxnRecord(" + txnAmount + "," + txnRef + "," + accountId + ")");
             bool result = false;
@@ -1200,9 +1200,9 @@ namespace DALTATO.OciusCtrl
                         log.Warn("Invalid Amount Format");
                         return result = false;
                     }
-                    // The transaction type defaults to purchase and the modifier to 0, using
-                    // TRecord's defaults.
-                    Connect(new TRecord { TxnValue = txnAmount, TxnReference = txnRef, AccoundID = accountId });
+                    // The transaction type is purchase unless the caller passes another, and the
+                    // modifier is TRecord's default of 0.
+                    Connect(new TRecord { TxnValue = txnAmount, TxnReference = txnRef, AccoundID = accountId, transType = transType });
                     return result = true;
                 }
                 else
@@ -2701,7 +2701,7 @@ namespace DALTATO.OciusCtrl
                                             // This pause follows the login reply. SendTxnRecord
                                             // then opens a new connection for the held sale.
                                             Thread.Sleep(250);
-                                            SendTxnRecord(currentRecord.TxnValue, currentRecord.TxnReference, currentRecord.AccoundID);
+                                            SendTxnRecord(currentRecord.TxnValue, currentRecord.TxnReference, currentRecord.AccoundID, currentRecord.transType);
                                         }
                                     }
                                     else if (txnStatus.TerminateLoop == "1" && txnStatus.CustomerVerificationMethod.ToLower().Contains("complete"))

@@ -30,7 +30,7 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
             AddLog(">> >> RequestPayment");
             // The amount is sent as text. Decimal "G" keeps the value's scale and uses the invariant
             // culture, so 12.50m is sent as "12.50".
-            _ociusCtrl.SendTxnRecord(amount.ToString("G", CultureInfo.InvariantCulture), referenceId, merchantAccountNumber);
+            _ociusCtrl.SendTxnRecord(amount.ToString("G", CultureInfo.InvariantCulture), referenceId, merchantAccountNumber, refund ? Ocius.TxnTypes.refund : Ocius.TxnTypes.purchase);
         }
 
         public void Initialize(string logFile, string ip, int port, string printerName, string receiptFolder, string receiptName)
