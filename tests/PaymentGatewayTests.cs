@@ -165,7 +165,7 @@ namespace Tests
                 Assert.Equal("Sent to printer", form.Controls["lblOutput"].Text.Split(new[] { " >> " }, 2, StringSplitOptions.None)[1]);
             }
             host.Close();
-            Assert.Equal("0700000000100826ZBAL000000A010B010", requests.Single());
+            Assert.Equal("0700000000101826ZBAL000000A010B010", requests.Single());
             Assert.StartsWith("\\n\\nEPOS 07  Z BALANCE\n", _printer.Printed[0]);
         }
 
@@ -252,7 +252,8 @@ namespace Tests
         [Fact]
         public void GlobalPaymentsUKMessages_RequestsAreFixedWidth_AndAnswersAreReadByTheirRoot()
         {
-            Assert.Equal("0300001250100826" + "0000000000" + "A010B010", new GlobalPaymentsUKPaymentRequest { EPosNumber = 3, Amount = 12.5M }.GetString());
+            Assert.Equal("0300001250101826" + "0000000000" + "A010B010", new GlobalPaymentsUKPaymentRequest { EPosNumber = 3, Amount = 12.5M }.GetString());
+            Assert.Equal("0300001250102826", new GlobalPaymentsUKPaymentRequest { EPosNumber = 3, Amount = 12.5M, PaymentType = GlobalPaymentsUKPaymentMode.Refund }.GetString().Substring(0, 16));
             var answer = (GlobalPaymentsUKResponseMessageCommand)GlobalPaymentsUKResponseMessage.FromString("<Command><Result>cancelled</Result></Command>");
             Assert.Equal(GlobalPaymentsUKTransactionResponse.Cancelled, answer.TransactionStatus);
             Assert.Equal("Cancelled", answer.GetUserMessage());

@@ -183,7 +183,7 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
         /// <summary>
         /// The fields are fixed width and concatenated with no separators. For example, EPosNumber
         /// 3 and Amount 12.50 with the defaults give "03" + "00001250" + "1" + "0" +
-        /// (int)PaymentType + "826" + "0000000000" + "A010" + "B010".
+        /// "1" (a refund "2") + "826" + "0000000000" + "A010" + "B010".
         /// </summary>
         public virtual string GetString()
         {
@@ -197,7 +197,7 @@ namespace Torrador.CustomClient.Drivers.GlobalPaymentsUK
             message += string.Format("{0:0}", Amount * 100).PadLeft(8, '0');
             message += ReturnRep;
             message += Convert.ToString(PaymentMode);
-            message += Convert.ToString((int)PaymentType);
+            message += Convert.ToString(PaymentType == GlobalPaymentsUKPaymentMode.Refund ? PaymentType_Refund : PaymentType_Sale);
             // Written without padding, so it must be exactly three digits to keep the later fields
             // in place.
             message += Currency.ToString();
