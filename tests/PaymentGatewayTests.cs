@@ -52,7 +52,8 @@ namespace Tests
             Assert.Contains("Type:purchase", _printer.Printed[1]);     // merchant copy, always English
             Assert.Contains("Corner Cafe" + Environment.NewLine + "1 High St" + Environment.NewLine + "Toronto", _printer.Printed[1]);
 
-            pad.CardDeclined = true;
+            // A receipt that comes back without a date is dated now.
+            pad.CardDeclined = pad.Undated = true;
             Receive(7, "REQUESTTOKEN", "MERCHANTACCOUNTNUMBER", "1", "MERCHANTREFERENCE", "T1", "CARDHOLDERNOTPRESENT", "False", "ACCOUNTID", "");
             Assert.Equal("051: DECLINED", Value(Wait("TOKENREFUSED"), "ErrorString"));
             Assert.Equal("0.10", Value(Wait("PAYMENTREFUSED"), "TRANSACTIONVALUE"));

@@ -5,7 +5,7 @@
 // request and from the card the operator presents: the amount's cents give the response code
 // (.00-.49 approved, .50-.96 declined, .97 pad needs initialising, .98 cancel key, .99 prompt timed
 // out), a card set to "declined" declines everything, and the cardholder's language is put on the
-// receipt.
+// receipt. An undated pad leaves the receipt's date empty.
 using System;
 using System.Globalization;
 using System.IO;
@@ -18,6 +18,7 @@ namespace MonerisPinpad
         private int _refNo;
         public string Language = "English";
         public bool CardDeclined;
+        public bool Undated;
         public Action<string> Received = delegate { };
 
         /// <summary>Answers request lines until the reader ends.</summary>
@@ -53,7 +54,7 @@ namespace MonerisPinpad
             string refNo = Interlocked.Increment(ref _refNo).ToString("D8");
             return "Completed=true|ResponseCode=" + code + "|IsoCode=" + (approved ? "00" : "05") + "|Message=" + (approved ? "APPROVED" : "DECLINED")
                 + "|AuthCode=" + (approved ? "M" + refNo.Substring(2) : "") + "|RefNum=" + refNo + "|CardType=V|AccountType=4|Pan=" + (4000 + _refNo % 1000)
-                + "|PanEntry=C|CvmIndicator=P|AppLabel=VISA CREDIT|Aid=A0000000031010|Lang=" + Language;
+                + "|PanEntry=C|CvmIndicator=P|AppLabel=VISA CREDIT|Aid=A0000000031010|Lang=" + Language + (Undated ? "|TransDate=" : "");
         }
     }
 }

@@ -221,7 +221,8 @@ namespace Torrador.CustomClient.Drivers
                 if (receipt.HasCompleted())
                 {
                     var completed = receipt.IsTransactionApproved();
-                    var tranDate = receipt.GetTransDateTime();
+                    // A receipt without a date and time is dated now.
+                    var tranDate = receipt.GetTransDateTime() ?? DateTime.Now;
                     // An empty amount is treated as zero. A non-empty value that is not a number
                     // makes Convert.ToDecimal throw.
                     var amount = !string.IsNullOrEmpty(receipt.Amount) ? Convert.ToDecimal(receipt.Amount) : 0.0M;
@@ -249,27 +250,24 @@ namespace Torrador.CustomClient.Drivers
                             // An approved token charge raises both the payment and the
                             // partial-token events, so listeners record the small charge as well
                             // as the card details.
-                            RaisePaymentApprovedEvent(amount, tranDate.Value, receipt.TerminalId, cardType, authCode, cardNo, "", "", orderId, "", captureMethod);
+                            RaisePaymentApprovedEvent(amount, tranDate, receipt.TerminalId, cardType, authCode, cardNo, "", "", orderId, "", captureMethod);
                             RaiseTokenGeneratedPartially(orderId, tranNo, cardType, isCreditCard);
                         }
                         else
                         {
-                            RaisePaymentRefusedEvent(amount, tranDate.Value, receipt.TerminalId, cardType, authCode, cardNo, responseCode, message);
-                            // The refused-token event falls back to the current time when the
-                            // receipt has no date. The payment event above still reads
-                            // tranDate.Value and throws when it is null.
-                            RaiseTokenRefusedEvent(tranDate ?? DateTime.Now, receipt.TerminalId, cardType, "", responseCode, captureMethod, message);
+                            RaisePaymentRefusedEvent(amount, tranDate, receipt.TerminalId, cardType, authCode, cardNo, responseCode, message);
+                            RaiseTokenRefusedEvent(tranDate, receipt.TerminalId, cardType, "", responseCode, captureMethod, message);
                         }
                     }
                     else if ((receipt.TransCode == Nst.TransCode.Purchase || receipt.TransCode == Nst.TransCode.Refund))
                     {
                         if (completed)
                         {
-                            RaisePaymentApprovedEvent(amount, tranDate.Value, receipt.TerminalId, cardType, authCode, cardNo, "", "", orderId, "", captureMethod);
+                            RaisePaymentApprovedEvent(amount, tranDate, receipt.TerminalId, cardType, authCode, cardNo, "", "", orderId, "", captureMethod);
                         }
                         else
                         {
-                            RaisePaymentRefusedEvent(amount, tranDate.Value, receipt.TerminalId, cardType, authCode, cardNo, responseCode, message);
+                            RaisePaymentRefusedEvent(amount, tranDate, receipt.TerminalId, cardType, authCode, cardNo, responseCode, message);
                         }
                     }
                     else if (receipt.TransCode == Nst.TransCode.PurchaseCorrection)

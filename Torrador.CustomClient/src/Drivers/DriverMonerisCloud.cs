@@ -163,7 +163,8 @@ namespace Torrador.CustomClient.Drivers
 
             // Transaction Completed
             var isApprovedTran = result.IsTransactionApproved();
-            var transDate = result.GetTransDateTime();
+            // A receipt without a date and time is dated now.
+            var transDate = result.GetTransDateTime() ?? DateTime.Now;
             var transactionReceipt = result.TransactionReceipt ?? new MonerisCloudResponseTransactionReceipt();
             // An empty amount becomes 0. A non-numeric amount makes Convert.ToDecimal throw, and
             // that exception leaves this handler.
@@ -185,17 +186,15 @@ namespace Torrador.CustomClient.Drivers
             {
                 if (isApprovedTran)
                 {
-                    // transDate.Value throws when the receipt carries no parsable date. Only the
-                    // token-refused call below falls back to the current time.
-                    RaisePaymentApprovedEvent(amount, transDate.Value, _client.TerminalId, cardName, authCode, cardNo, "", "", orderId, "", captureMethod);
+                    RaisePaymentApprovedEvent(amount, transDate, _client.TerminalId, cardName, authCode, cardNo, "", "", orderId, "", captureMethod);
                     RaiseTokenGeneratedPartially(orderId, transactionId, cardName, isCrediCard);
                 }
                 else
                 {
-                    RaisePaymentRefusedEvent(amount, transDate.Value, _client.TerminalId, cardName, authCode, cardNo, responseCode, resultMessage);
+                    RaisePaymentRefusedEvent(amount, transDate, _client.TerminalId, cardName, authCode, cardNo, responseCode, resultMessage);
                     // Both the payment refusal and the token refusal are raised, so the host can
                     // close the charge and the token request at the same time.
-                    RaiseTokenRefusedEvent(transDate ?? DateTime.Now, _client.TerminalId, cardName, "", responseCode, captureMethod, resultMessage);
+                    RaiseTokenRefusedEvent(transDate, _client.TerminalId, cardName, "", responseCode, captureMethod, resultMessage);
                 }
                 return;
             }
@@ -204,9 +203,9 @@ namespace Torrador.CustomClient.Drivers
             if (transactionReceipt.TxnName == MonerisCloudTransactionType.Purchase || transactionReceipt.TxnName == MonerisCloudTransactionType.Refund)
             {
                 if (isApprovedTran)
-                    RaisePaymentApprovedEvent(amount, transDate.Value, _client.TerminalId, cardName, authCode, cardNo, "", "", orderId, "", captureMethod);
+                    RaisePaymentApprovedEvent(amount, transDate, _client.TerminalId, cardName, authCode, cardNo, "", "", orderId, "", captureMethod);
                 else
-                    RaisePaymentRefusedEvent(amount, transDate.Value, _client.TerminalId, cardName, authCode, cardNo, responseCode, resultMessage);
+                    RaisePaymentRefusedEvent(amount, transDate, _client.TerminalId, cardName, authCode, cardNo, responseCode, resultMessage);
 
                 return;
             }
