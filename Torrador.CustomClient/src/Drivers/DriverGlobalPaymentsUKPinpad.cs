@@ -334,13 +334,12 @@ namespace Torrador.CustomClient.Drivers
         }  
 
         /// <summary>
-        /// Checks OnPaymentProcessed but invokes OnPaymentRefused, so with only a refused handler
-        /// attached nothing is raised. The response code here is always passed as 1 by the caller.
+        /// The response code here is always passed as 1 by the caller.
         /// </summary>
         private void RaisePaymentRefusedEvent(decimal amount, DateTime tranDate, string terminalId, string cardType,
             string authCode, string cardNo, int responseCode, string errorMessage)
         {
-            if(OnPaymentProcessed != null)
+            if(OnPaymentRefused != null)
             {
                 PaymentRefusedEventArgs paymentEvent = new PaymentRefusedEventArgs(this, OciusTransactionResult.Declined, amount, 0, 0, "", "", "", tranDate, "", Optimize(terminalId), Optimize(cardType), 0, "", Optimize(authCode), "", Optimize(cardType), Convert.ToString(responseCode) + ": " + Optimize(errorMessage));
                 OnPaymentRefused(this, paymentEvent);
