@@ -140,6 +140,15 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ReplyParameters_AWholeNumberIsReadAsAnInt()
+        {
+            var reply = (Torrador.Win.DeviceHandling.Gantner.Commands.CommandResponse)MainController.CommandController.CreateCommandFromJson(
+                "{\"Caption\":\"FL_StartResponse\",\"IsResponse\":true,\"Parameters\":{\"Count\":3,\"Name\":\"G\"}}");
+            Assert.Equal(3, reply.GetParameterValue("Count", 0));
+            Assert.Equal("G", reply.GetParameterValue("Name", ""));
+        }
+
         private static bool hasDevice(GatServer server, string deviceId)
         {
             return server.Devices.Any(d => (string)d["DeviceId"] == deviceId);

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using Torrador.Win.DeviceHandling.Gantner.Entities;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -30,14 +32,13 @@ namespace Torrador.Win.DeviceHandling.Gantner.Commands
         { }
 
         /// <summary>
-        /// The cast throws if the stored value is another type. Json.NET stores whole numbers as
-        /// long, so asking for int fails.
+        /// A value of another type is converted, since Json.NET stores whole numbers as long.
         /// </summary>
         public T GetParameterValue<T>(string key, T defaultValue)
         {
             if (Parameters != null && Parameters.ContainsKey(key))
             {
-                return (T)Parameters[key];
+                return Parameters[key] is T ? (T)Parameters[key] : (T)Convert.ChangeType(Parameters[key], typeof(T), CultureInfo.InvariantCulture);
             }
             else
             {
