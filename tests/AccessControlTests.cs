@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -28,9 +27,8 @@ namespace Tests
     /// Access control through the program: the Gantner, Paxton and ievo drivers are loaded from a
     /// devices XML and started, requests go to CustomClientProgram and what it sends is collected
     /// from OnMessageSent, with the GAT, Net2 and ievo stand-ins on free loopback ports. The Gantner
-    /// library is static and keeps every client it ever had subscribed, so this class shares the
-    /// "GAT" collection (and its files) with GantnerTests, and after the Gantner test its driver is
-    /// left with an empty devices file and no program to send barcodes to.
+    /// library is static and keeps every client that is not disposed subscribed, so this class
+    /// shares the "GAT" collection (and its files) with GantnerTests.
     /// </summary>
     [Collection("GAT")]
     public class AccessControlTests : IDisposable
@@ -62,8 +60,6 @@ namespace Tests
                 + "<GATWriter6000F><Id>Writer1</Id><IpAddress>10.0.0.7</IpAddress><Port>3002</Port></GATWriter6000F></Devices>");
             _cleanup.Add(() => File.WriteAllText(devicesFile, ""));
             Start("<Gantner Id='1' Driver='Gantner'><IpAddress>127.0.0.1</IpAddress><Port>" + gat.Port + "</Port><Password>secret</Password></Gantner>");
-            // The library keeps the driver subscribed for good: afterwards it must not reach this test's program.
-            _cleanup.Insert(0, () => typeof(DriverGantner).GetField("OnBarcodeReceived", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_started[0], null));
             // Logged in, the driver adds the devices of its file.
             Assert.True(Pump.Until(() => new[] { "Gate1", "Exit1", "Writer1" }.All(id => gat.Devices.Any(d => (string)d["DeviceId"] == id))));
             Receive(1, "SENDGATELIST", "Gate1", "False", "Exit1", "True");
@@ -87,6 +83,10 @@ namespace Tests
             Assert.Equal(new[] { "true true Welcome!", "true false See you soon", "true true See you soon", "false false Locker in use!", "false false Access Denied!" },
                 new[] { entry, again, leaving, inUse, unanswered }.Select(answer));
             Assert.True(Pump.Until(() => { lock (_notes) return _notes.Contains("GAT Connect: Scanning Devices on the network..."); }, 5000));
+
+            // Stopped, the driver leaves the server.
+            _started[0].DeviceTerminate();
+            Assert.True(Pump.Until(() => gat.LoggedInClients.Count == 0));
         }
 
         [Fact]

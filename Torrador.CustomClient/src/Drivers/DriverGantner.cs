@@ -217,7 +217,10 @@ namespace Torrador.CustomClient.Drivers
 
         public void DeviceTerminate()
         {
-
+            if (_timerCleanup != null)
+                _timerCleanup.Dispose();
+            if (_gantnerClient != null)
+                _gantnerClient.Dispose();
         }
 
         public override string ToFriendlyName()
