@@ -210,9 +210,15 @@ namespace Tests
             using (OciusServer server = startServer())
             using (Control010 ctl = new Control010(server, "1234", "5678"))
             {
-                Assert.True(ctl.Ocius.SendTxnRecord("12.50", "W1", "A1"));
-                ctl.WaitFor(Ocius.StatusCodes.SuccesfullPayment);
-                ctl.WaitUntilIdle();
+                // Where the decimal separator is a comma, the terminal's "12.50" is still read as 12.50.
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try
+                {
+                    Assert.True(ctl.Ocius.SendTxnRecord("12.50", "W1", "A1"));
+                    ctl.WaitFor(Ocius.StatusCodes.SuccesfullPayment);
+                    ctl.WaitUntilIdle();
+                }
+                finally { System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null; }
                 ctl.Clear();
                 server.HoldCard = true;
                 // A refund asked of the plug-in goes out as one, through the control it would have built.

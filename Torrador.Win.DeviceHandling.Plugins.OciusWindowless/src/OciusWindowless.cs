@@ -222,11 +222,12 @@ namespace Torrador.Win.DeviceHandling.Plugins.OciusWindowless
         private decimal GetTransactionOutputField_Decimal(string field)
         {
             // Only an empty string maps to 0. Non-numeric text makes Convert.ToDecimal throw
-            // inside the message callback, where nothing catches it.
+            // inside the message callback, where nothing catches it. The terminal writes a decimal
+            // point whatever the machine's culture.
             if (field == String.Empty)
                 return 0.0M;
 
-            return Convert.ToDecimal(field);
+            return Convert.ToDecimal(field, CultureInfo.InvariantCulture);
         }
 
         public void AddLog(string message)
