@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -51,6 +52,17 @@ namespace Tests
             Assert.Contains("Type:achat", _printer.Printed[0]);        // customer copy, in the cardholder's French
             Assert.Contains("Type:purchase", _printer.Printed[1]);     // merchant copy, always English
             Assert.Contains("Corner Cafe" + Environment.NewLine + "1 High St" + Environment.NewLine + "Toronto", _printer.Printed[1]);
+            // Where the decimal separator is a comma, the receipt's "3.10" is still read as 3.10.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-CA");
+            try
+            {
+                Pay(7, "M2", "3,10", false);
+                Assert.True(Pump.Until(() => _sent.Count(m => m.Subject == "PAYMENTRECEIVED") == 2));
+                Assert.Equal("3,10", Value(Wait("PAYMENTRECEIVED"), "TRANSACTIONVALUE"));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+
 
             // A receipt that comes back without a date is dated now.
             pad.CardDeclined = pad.Undated = true;

@@ -225,7 +225,7 @@ namespace Torrador.CustomClient.Drivers
                     var tranDate = receipt.GetTransDateTime() ?? DateTime.Now;
                     // An empty amount is treated as zero. A non-empty value that is not a number
                     // makes Convert.ToDecimal throw.
-                    var amount = !string.IsNullOrEmpty(receipt.Amount) ? Convert.ToDecimal(receipt.Amount) : 0.0M;
+                    var amount = !string.IsNullOrEmpty(receipt.Amount) ? Convert.ToDecimal(receipt.Amount, System.Globalization.CultureInfo.InvariantCulture) : 0.0M;
                     var orderId = Optimize(receipt.OrderId);
                     var captureMethod = TransformCaptureMethod(receipt.PanEntry);
                     var tranNo = Optimize(receipt.TransactionNo);
@@ -1200,7 +1200,7 @@ namespace Torrador.CustomClient.Drivers
                 decimal? amount = null;
                 if (!string.IsNullOrEmpty(receipt.Amount))
                 {
-                    amount = Convert.ToDecimal(receipt.Amount);
+                    amount = Convert.ToDecimal(receipt.Amount, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 // A 991 response has its transaction and order ids cleared before saving. This
                 // changes the receipt object itself, after it has been serialized.

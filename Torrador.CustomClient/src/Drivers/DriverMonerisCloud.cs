@@ -168,7 +168,7 @@ namespace Torrador.CustomClient.Drivers
             var transactionReceipt = result.TransactionReceipt ?? new MonerisCloudResponseTransactionReceipt();
             // An empty amount becomes 0. A non-numeric amount makes Convert.ToDecimal throw, and
             // that exception leaves this handler.
-            var amount = !string.IsNullOrEmpty(transactionReceipt.Amount) ? Convert.ToDecimal(transactionReceipt.Amount) : 0;
+            var amount = !string.IsNullOrEmpty(transactionReceipt.Amount) ? Convert.ToDecimal(transactionReceipt.Amount, System.Globalization.CultureInfo.InvariantCulture) : 0;
             var orderId = Optimize(transactionReceipt.ReceiptId);
             var captureMethod = TransformCaptureMethod(transactionReceipt.SwipeIndicator);
             var transactionId = Optimize(transactionReceipt.TransId);
@@ -1109,7 +1109,7 @@ namespace Torrador.CustomClient.Drivers
                 decimal? amount = null;
                 if (!string.IsNullOrEmpty(transactionReceipt.Amount))
                 {
-                    amount = Convert.ToDecimal(transactionReceipt.Amount);
+                    amount = Convert.ToDecimal(transactionReceipt.Amount, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 // For code 991, TransId and ReceiptId are cleared on the shared receipt object
                 // after the XML is built. The saved XML keeps the original values, but the event
