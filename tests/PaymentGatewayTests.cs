@@ -186,7 +186,7 @@ namespace Tests
         public void Capita_ReportsPinpadProgress_TheResult_AndReprintsSavedData()
         {
             var gateway = Own(new CapitaSmartGateway.SmartGatewayServer(FreePort()));
-            var smartClient = Own(new CapitaSmartGateway.SmartClient(0) { StepMs = 250 });
+            var smartClient = Own(new CapitaSmartGateway.SmartClient(0) { StepMs = 500 });
             gateway.Start();
             smartClient.Start();
             Start("<CapitaPinpad Id='4' ParentId='1' Driver='CapitaPinpad'><SmartGatewayServiceUrl>http://127.0.0.1:" + gateway.Port
