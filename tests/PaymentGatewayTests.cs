@@ -63,7 +63,6 @@ namespace Tests
             }
             finally { Thread.CurrentThread.CurrentCulture = culture; }
 
-
             // A receipt that comes back without a date is dated now.
             pad.CardDeclined = pad.Undated = true;
             Receive(7, "REQUESTTOKEN", "MERCHANTACCOUNTNUMBER", "1", "MERCHANTREFERENCE", "T1", "CARDHOLDERNOTPRESENT", "False", "ACCOUNTID", "");
